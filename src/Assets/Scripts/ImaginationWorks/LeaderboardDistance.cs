@@ -1,0 +1,10 @@
+public class LeaderboardDistance : Leaderboard
+{
+	protected override string FormatValue(object value)
+	{
+		long distance = (long)value;
+		long km = (long)distance / 1000;
+		long meter = (long)distance % 1000;
+		return km.ToString() + "km " + meter.ToString() + "m";
+	}
+}

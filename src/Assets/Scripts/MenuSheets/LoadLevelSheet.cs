@@ -1,0 +1,13 @@
+using UnityEngine;
+
+
+public class LoadLevelSheet : MenuSheet
+{
+
+    public override void ActivateSheet()
+    {
+        base.ActivateSheet();
+
+        Application.LoadLevel("Levelloader");
+    }
+}

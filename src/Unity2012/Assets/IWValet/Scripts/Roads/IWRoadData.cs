@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class IWRoadData 
+{
+    public IWDirection direction;
+    public TrafficWaypoint waypoint;
+}
