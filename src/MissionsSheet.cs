@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using SSTools;
+using static SSTools;
 
 public class MissionsSheet : MenuSheet
 {

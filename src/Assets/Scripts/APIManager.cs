@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using MiniJSONSS;
-using SSTools;
+using static SSTools;
 using UnityEngine;
 
 public class APIManager : MonoBehaviour {

@@ -46,7 +46,7 @@ public class BusInputManager : PTSInputManager
     protected bool _stopEffectActive = false;
     protected Transform _roadSection;
     protected Dictionary<NPCMovement, NPCMovementTarget> _npc2seat = new Dictionary<NPCMovement, NPCMovementTarget>();
-    protected PelneVia.CallbackArg _doorsCallback = null;
+    protected SSTools.CallbackArg _doorsCallback = null;
     public NPCMovementTarget[] BusDoorAreas;
     public NPCMovementTarget[] FinalTargets;
     public NPCMovementTarget[] LeaveTargets;
@@ -89,7 +89,7 @@ public class BusInputManager : PTSInputManager
 
     public List<BusRouteData> Route { get { return _route; } }
 
-    public PelneVia.CallbackArg DoorsNotify { set { _doorsCallback = value; } }
+    public SSTools.CallbackArg DoorsNotify { set { _doorsCallback = value; } }
 
     public BusStopTriggerArea BusStop {
         get { return _busstop; }
@@ -145,8 +145,8 @@ public class BusInputManager : PTSInputManager
     {
         base.Initialize(vp, input, cam);
 
-        _input.BindCallbacks(new PelneVia.Callback(PerformDoorsAction), new PelneVia.Callback(PerformDirLeftAction),
-                             new PelneVia.Callback(PerformDirRightAction), new PelneVia.CallbackArg(PerformHornAction));
+        _input.BindCallbacks(new SSTools.Callback(PerformDoorsAction), new SSTools.Callback(PerformDirLeftAction),
+                             new SSTools.Callback(PerformDirRightAction), new SSTools.CallbackArg(PerformHornAction));
 
         rigidbody.velocity = _transf.forward * 0.25f;
     }
@@ -325,7 +325,7 @@ public class BusInputManager : PTSInputManager
         CameraSmoothFollow csf = HitCameras[0].GetComponent<CameraSmoothFollow>();
         if (csf)
         {
-            csf.Target = PelneVia.FindChildTransform("Hips", _recorders[0].transform, true);
+            csf.Target = SSTools.FindChildTransform("Hips", _recorders[0].transform, true);
             csf.enabled = true;
         }
     }
@@ -704,8 +704,8 @@ public class BusInputManager : PTSInputManager
         if (_route == null || _route.Count == 0)
         {
             _iw = IWManager.Instance;
-            _iw.OnTargetReached += new PelneVia.CallbackArg(OnIWTargetReached);
-            _iw.OnNextTarget += new PelneVia.CallbackArg(OnIWNextTarget);
+            _iw.OnTargetReached += new SSTools.CallbackArg(OnIWTargetReached);
+            _iw.OnNextTarget += new SSTools.CallbackArg(OnIWNextTarget);
             // The city setup (regular setup without traffic rules) is handled when the cell change is triggered.
             if (_bgm.GetGameMode() == GameMode.eFreedrive)
             {
@@ -1507,7 +1507,7 @@ public class BusInputManager : PTSInputManager
             go = DirectionPrefabs[2];
         }
 
-        Transform tf = PelneVia.FindChildTransform("DirectionsPos", wp.transform.parent.parent, true);
+        Transform tf = SSTools.FindChildTransform("DirectionsPos", wp.transform.parent.parent, true);
         _targetInstance = UnityEngine.Object.Instantiate(go, tf.position, wp.transform.rotation) as GameObject;
     }
 

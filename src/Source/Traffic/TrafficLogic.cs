@@ -35,6 +35,7 @@ public class TrafficLogic : CarController
 	private float _speedLimit;
 	
 	private bool _forced_drive;
+	private bool _stopped;
 
 	public GameObject[] Suspendables;
 	private Transform _transf;

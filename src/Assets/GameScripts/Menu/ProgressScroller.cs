@@ -1,5 +1,5 @@
 using System;
-using SSTools;
+using static SSTools;
 using UnityEngine;
 
 public class ProgressScroller : MonoBehaviour {

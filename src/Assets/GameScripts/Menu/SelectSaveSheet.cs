@@ -1,5 +1,5 @@
 using System.Collections;
-using SSTools;
+using static SSTools;
 using System.Collections.Generic;
 
 public class SelectSaveSheet : MenuSheet {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SSTools;
+using static SSTools;
 using UnityEngine;
 
 public class ShopSheet : MenuSheet {

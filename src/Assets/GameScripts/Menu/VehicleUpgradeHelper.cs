@@ -1,4 +1,4 @@
-using SSTools;
+using static SSTools;
 using UnityEngine;
 
 public class VehicleUpgradeHelper : MonoBehaviour {

@@ -8,6 +8,6 @@ public class LoadLevelSheet : MenuSheet
     {
         base.ActivateSheet();
 
-        Application.LoadLevel("Levelloader");
+        Application.LoadLevel("LevelLoader");
     }
 }

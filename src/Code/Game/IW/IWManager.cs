@@ -1054,7 +1054,7 @@ public class IWManager : MonoBehaviour
 
 		if (_onCellChanged != null)
 		{
-			_onCellChanged(c, wp);
+			_onCellChanged(new object[] { c, wp });
 		}
 
 		// no target set?
@@ -1097,7 +1097,7 @@ public class IWManager : MonoBehaviour
 				{
 					if (d.AccessFrom == _routeTarget.entry && d.Type == _routeTarget.type)
 					{
-						_onTargetReached(d, _routeTarget, _routeIdx, _route.Count);
+						_onTargetReached(new object[] { d, _routeTarget, _routeIdx, _route.Count });
 						break;
 					}
 				}
@@ -1147,7 +1147,7 @@ public class IWManager : MonoBehaviour
 						{
 							if (d.AccessFrom == _routeTarget.entry && d.Type == _routeTarget.type)
 							{
-								_onNextTarget(d, _routeTarget, _routeIdx, _route.Count);
+								_onNextTarget(new object[] { d, _routeTarget, _routeIdx, _route.Count });
 								break;
 							}
 						}
@@ -1263,7 +1263,7 @@ public class IWManager : MonoBehaviour
 					{
 						if (d.AccessFrom == _routeTarget.entry && d.Type == _routeTarget.type)
 						{
-							_onNextTarget(d, _routeTarget, _routeIdx, _route.Count);
+							_onNextTarget(new object[] { d, _routeTarget, _routeIdx, _route.Count });
 							break;
 						}
 					}

@@ -7,7 +7,7 @@ public class BusRouteData
     public BusStopTriggerArea BusStopTrigger;
     public List<TrafficWaypoint> Path;
 
-    public BusRouteData(TrafficWaypoint wp, BusStopTriggerArea bsta, List<TrafficWaypoint> path)
+    public BusRouteData(TrafficWaypoint wp, BusStopTriggerArea bsta, List<TrafficWaypoint> path = null)
     {
         BusStopTrigger = bsta;
         BusStopWaypoint = wp;

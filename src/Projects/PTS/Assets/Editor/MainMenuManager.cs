@@ -120,7 +120,7 @@ public class MainMenuManager : MonoBehaviour {
 			sheet.Initialize(MenuSheets, _api, _local, _data);
 		}
 		
-		if (_local.MenuMode == MainMenuMode.eMainMenu) {
+		if (_local.MenuMode == MenuMode.eStart) {
 			_firstSheet = Welcome;
 			
 			if (!load) {

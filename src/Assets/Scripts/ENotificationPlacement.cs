@@ -1,0 +1,5 @@
+// Where SSNotification slides in from.
+public enum ENotificationPlacement {
+	Top,
+	Bottom
+}

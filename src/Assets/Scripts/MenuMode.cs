@@ -1,0 +1,5 @@
+// Which sheet the main menu starts with.
+public enum MenuMode {
+	eStart,
+	eCompleted
+}

@@ -1,0 +1,116 @@
+// Stand-in for NGUI (UI asset): the layout helpers UIGrid, UICenterOnChild and UIWrapContent.
+using System.Collections.Generic;
+using UnityEngine;
+
+// Lays its children out in cells, in the order of `sorting`.
+public class UIGrid : MonoBehaviour {
+	public enum Arrangement { Horizontal, Vertical }
+	public enum Sorting { None, Alphabetic, Horizontal, Vertical }
+
+	public Arrangement arrangement;
+	public Sorting sorting;
+	public float cellWidth = 200f;
+	public float cellHeight = 200f;
+	public int maxPerLine;
+	public bool hideInactive = true;
+
+	void Start() { Reposition(); }
+
+	// The children (active ones only when hideInactive), sorted.
+	public List<Transform> GetChildList() {
+		var list = new List<Transform>();
+		Transform t = transform;
+		for (int i = 0; i < t.childCount; i++) {
+			Transform child = t.GetChild(i);
+			if (!hideInactive || child.gameObject.activeSelf) list.Add(child);
+		}
+		if (sorting == Sorting.Alphabetic) list.Sort(SortByName);
+		else if (sorting == Sorting.Horizontal) list.Sort(SortHorizontal);
+		else if (sorting == Sorting.Vertical) list.Sort(SortVertical);
+		return list;
+	}
+
+	// Places the children along the arrangement, maxPerLine (0 = no limit) to a line.
+	public void Reposition() {
+		List<Transform> list = GetChildList();
+		for (int i = 0; i < list.Count; i++) {
+			int along = maxPerLine > 0 ? i % maxPerLine : i, line = maxPerLine > 0 ? i / maxPerLine : 0;
+			Vector3 pos = arrangement == Arrangement.Horizontal
+				? new Vector3(along * cellWidth, -line * cellHeight, 0f) : new Vector3(line * cellWidth, -along * cellHeight, 0f);
+			pos.z = list[i].localPosition.z;
+			list[i].localPosition = pos;
+		}
+	}
+
+	public static int SortByName(Transform a, Transform b) { return string.CompareOrdinal(a.name, b.name); }
+	public static int SortHorizontal(Transform a, Transform b) { return a.localPosition.x.CompareTo(b.localPosition.x); }
+	public static int SortVertical(Transform a, Transform b) { return b.localPosition.y.CompareTo(a.localPosition.y); }
+}
+
+// Keeps which child is centered. The scroll view does not move; onFinished fires in the next Update, as when
+// NGUI's spring arrives. Until a child is centered by code, Start centers the one nearest the panel's center.
+public class UICenterOnChild : MonoBehaviour {
+	public delegate void OnFinished();
+
+	public OnFinished onFinished;
+	public GameObject centeredObject { get; private set; }
+	bool _pending;
+
+	public void CenterOn(Transform target) {
+		centeredObject = target != null ? target.gameObject : null;
+		_pending = true;
+	}
+
+	void Start() {
+		if (centeredObject != null) return;
+		UIPanel panel = NGUITools.FindInParents<UIPanel>(gameObject);
+		Vector3[] corners = panel != null ? panel.worldCorners : null;
+		Vector3 center = panel != null ? Vector3.Lerp(corners[0], corners[2], 0.5f) : transform.position;
+		Transform nearest = null;
+		float best = float.MaxValue;
+		foreach (Transform child in transform) {
+			float d = (child.position - center).sqrMagnitude;
+			if (child.gameObject.activeSelf && d < best) {
+				best = d;
+				nearest = child;
+			}
+		}
+		if (nearest != null) CenterOn(nearest);
+	}
+
+	void Update() {
+		if (!_pending) return;
+		_pending = false;
+		if (onFinished != null) onFinished();
+	}
+}
+
+// Lays its children out one itemSize apart along the scroll view's movement and gives each its index through
+// onInitializeItem (go, wrapIndex, realIndex), realIndex counted from the position.
+public class UIWrapContent : MonoBehaviour {
+	public delegate void OnInitializeItem(GameObject go, int wrapIndex, int realIndex);
+
+	public int itemSize = 100;
+	public OnInitializeItem onInitializeItem;
+
+	bool Horizontal {
+		get {
+			UIScrollView view = NGUITools.FindInParents<UIScrollView>(gameObject);
+			return view == null || view.movement != UIScrollView.Movement.Vertical;
+		}
+	}
+
+	protected virtual void Start() {
+		bool horizontal = Horizontal;
+		Transform t = transform;
+		for (int i = 0; i < t.childCount; i++)
+			t.GetChild(i).localPosition = horizontal ? new Vector3(i * itemSize, 0f, 0f) : new Vector3(0f, -i * itemSize, 0f);
+		for (int i = 0; i < t.childCount; i++) UpdateItem(t.GetChild(i), i);
+	}
+
+	protected virtual void UpdateItem(Transform item, int index) {
+		if (onInitializeItem == null) return;
+		float along = Horizontal ? item.localPosition.x : -item.localPosition.y;
+		onInitializeItem(item.gameObject, index, Mathf.RoundToInt(along / itemSize));
+	}
+}
