@@ -93,8 +93,10 @@ public class LocalPlayer {
 
 	public bool Load(GameDataProperties d) {
 		string json = PlayerPrefs.GetString(SaveKeyName, null);
-		if (string.IsNullOrEmpty(json))
+		if (string.IsNullOrEmpty(json)) {
+			Save(d);	// a new game starts with its defaults saved
 			return false;
+		}
 		try {
 			Dictionary<string, object> save = (Dictionary<string, object>)Json.Deserialize(json);
 			Dictionary<string, object> pro = (Dictionary<string, object>)save["profile"];
@@ -132,6 +134,8 @@ public class LocalPlayer {
 			return true;
 		} catch (Exception e) {
 			Debug.Log("LocalPlayer.Load: " + e.Message);
+			SetDefaults();
+			Save(d);
 			return false;
 		}
 	}

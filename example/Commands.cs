@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using UnityEngine;
+
+// The typed commands: each returns what to print, followed by the notifications that showed up meanwhile.
+// Input commands (click, type, slide, key) act and then run one frame, as a touch or key press happens within a frame.
+public static class Commands {
+	static readonly Dictionary<SSNotification, string> _shown = new Dictionary<SSNotification, string>();
+	static readonly List<string> _notes = new List<string>();
+
+	public static string Run(string line) {
+		string[] w = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+		string result = w.Length == 0 ? "" : Do(w[0], w.Length > 1 ? w[1] : "", w.Length > 2 ? w[2] : "");
+		Poll();
+		string notes = TakeNotes();
+		return result.Length > 0 && notes.Length > 0 ? result + "\n" + notes : result + notes;
+	}
+
+	static string Do(string cmd, string name, string arg) {
+		float value;
+		switch (cmd) {
+			case "show": return Show();
+			case "click": return Act(name, "enabled button or toggle", go => {
+				UIButton b = go.GetComponent<UIButton>();
+				UIToggle t = go.GetComponent<UIToggle>();
+				if (b == null ? t == null : !b.isEnabled)
+					return null;
+				return () => {
+					if (b != null)
+						b.Click();   // the message OnClick reaches the toggle too
+					else
+						t.Click();
+				};
+			});
+			case "type": return Act(name, "input", go => {
+				UIInput i = go.GetComponent<UIInput>();
+				if (i == null)
+					return null;
+				return () => {
+					i.value = arg;
+					i.Submit();
+				};
+			});
+			case "slide":
+				if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+					return "not a number: " + arg;
+				return Act(name, "slider", go => {
+					UIProgressBar s = go.GetComponent<UIProgressBar>();
+					if (s == null)
+						return null;
+					return () => s.value = value;
+				});
+			case "key":
+				KeyCode key;
+				if (!Enum.TryParse(name, out key))
+					return "no such key: " + name;
+				Host.PressKey(key);
+				Step();
+				return "";
+			case "axis":
+				if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+					return "not a number: " + arg;
+				Host.SetAxis(name, value);
+				return "";
+			case "wait":
+				if (!float.TryParse(name, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+					return "not a number: " + name;
+				for (int i = Math.Max(1, (int)Math.Ceiling(value / Host.FrameTime - 0.001f)); i > 0; i--)
+					Step();
+				return "";
+			case "quit": return "";
+			default: return "unknown command: " + cmd + " (show, click NAME, type NAME TEXT, slide NAME VALUE, key KEYCODE, axis NAME VALUE, wait SECONDS, quit)";
+		}
+	}
+
+	static void Step() {
+		Host.Step();
+		Poll();
+	}
+
+	// Finds the active object NAME (or the Nth of that name: NAME#N) that the action applies to, acts, then runs a frame.
+	static string Act(string name, string what, Func<GameObject, Action> action) {
+		int nth = 1, hash = name.LastIndexOf('#');
+		string plain = hash > 0 && int.TryParse(name.Substring(hash + 1), out nth) ? name.Substring(0, hash) : name;
+		foreach (GameObject go in Active()) {
+			Action act = go.name == plain ? action(go) : null;
+			if (act != null && --nth == 0) {
+				act();
+				Step();
+				return "";
+			}
+		}
+		return "no active " + what + " named " + name;
+	}
+
+	// Every active scene object, depth first in hierarchy order.
+	static IEnumerable<GameObject> Active() {
+		List<GameObject> roots = new List<GameObject>();
+		foreach (GameObject go in Host.SceneObjects)
+			if (go.transform.parent == null)
+				roots.Add(go);
+		foreach (GameObject root in roots)
+			foreach (GameObject go in Tree(root.transform))
+				yield return go;
+	}
+
+	static IEnumerable<GameObject> Tree(Transform t) {
+		if (!t.gameObject.activeSelf)
+			yield break;
+		yield return t.gameObject;
+		for (int i = 0; i < t.childCount; i++)
+			foreach (GameObject go in Tree(t.GetChild(i)))
+				yield return go;
+	}
+
+	static string Show() {
+		StringBuilder sb = new StringBuilder("scene: " + Application.loadedLevelName);
+		List<string> buttons = new List<string>();
+		foreach (GameObject go in Active()) {
+			MenuSheetManager msm = go.GetComponent<MenuSheetManager>();
+			if (msm != null && msm.ActiveSheet)
+				sb.Append("\nsheet: " + msm.ActiveSheet.name);
+		}
+		foreach (GameObject go in Active()) {
+			UILabel l = go.GetComponent<UILabel>();
+			UIInput i = go.GetComponent<UIInput>();
+			string text = i != null ? i.value : l != null && go.GetComponent<SSNotification>() == null ? l.text : null;
+			if (!string.IsNullOrEmpty(text))
+				sb.Append("\n" + go.name + ": " + text);
+			UIToggle t = go.GetComponent<UIToggle>();
+			UIButton b = go.GetComponent<UIButton>();
+			if (t != null || b != null)
+				buttons.Add(go.name + (t != null ? (t.value ? "(on)" : "(off)") : "") + (b != null && !b.isEnabled ? "(disabled)" : ""));
+		}
+		if (buttons.Count > 0)
+			sb.Append("\nbuttons: " + string.Join(" ", buttons));
+		foreach (GameObject go in Active()) {
+			SSNotification n = go.GetComponent<SSNotification>();
+			string text = n != null ? go.GetComponent<UILabel>().text : null;
+			if (!string.IsNullOrEmpty(text))
+				sb.Append("\nnotification: " + text);
+		}
+		return sb.ToString();
+	}
+
+	// Notes every notification message that became visible since the last look.
+	public static void Poll() {
+		HashSet<SSNotification> visible = new HashSet<SSNotification>();
+		foreach (GameObject go in Active()) {
+			SSNotification n = go.GetComponent<SSNotification>();
+			string text = n != null ? go.GetComponent<UILabel>().text : null;
+			if (string.IsNullOrEmpty(text))
+				continue;
+			visible.Add(n);
+			string last;
+			if (!_shown.TryGetValue(n, out last) || last != text)
+				_notes.Add("[notification] " + text);
+			_shown[n] = text;
+		}
+		foreach (SSNotification n in new List<SSNotification>(_shown.Keys))
+			if (!visible.Contains(n))
+				_shown.Remove(n);
+	}
+
+	// The notifications noted since the last command (for the host's start).
+	public static string TakeNotes() {
+		string notes = string.Join("\n", _notes);
+		_notes.Clear();
+		return notes;
+	}
+}
