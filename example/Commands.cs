@@ -5,7 +5,7 @@ using System.Text;
 using UnityEngine;
 
 // The typed commands: each returns what to print, followed by the notifications that showed up meanwhile.
-// Input commands (click, type, slide, key) act and then run one frame, as a touch or key press happens within a frame.
+// Input commands (click, type, slide, drag, key) act and then run one frame, as a touch or key press happens within a frame.
 public static class Commands {
 	static readonly Dictionary<SSNotification, string> _shown = new Dictionary<SSNotification, string>();
 	static readonly List<string> _notes = new List<string>();
@@ -52,6 +52,12 @@ public static class Commands {
 						return null;
 					return () => s.value = value;
 				});
+			case "drag":
+				string[] d = arg.Split(' ');
+				float dy;
+				if (d.Length != 2 || !float.TryParse(d[0], NumberStyles.Float, CultureInfo.InvariantCulture, out value) || !float.TryParse(d[1], NumberStyles.Float, CultureInfo.InvariantCulture, out dy))
+					return "not two numbers: " + arg;
+				return Act(name, "scroll view", go => go.GetComponent<UIScrollView>() == null ? null : () => UICamera.Drag(go, new Vector2(value, dy)));
 			case "key":
 				KeyCode key;
 				if (!Enum.TryParse(name, out key))
@@ -71,7 +77,7 @@ public static class Commands {
 					Step();
 				return "";
 			case "quit": return "";
-			default: return "unknown command: " + cmd + " (show, click NAME, type NAME TEXT, slide NAME VALUE, key KEYCODE, axis NAME VALUE, wait SECONDS, quit)";
+			default: return "unknown command: " + cmd + " (show, click NAME, type NAME TEXT, slide NAME VALUE, drag NAME DX DY, key KEYCODE, axis NAME VALUE, wait SECONDS, quit)";
 		}
 	}
 

@@ -9,6 +9,7 @@ public static partial class Scenes {
 			p.AddComponent<GameDataProperties>();
 
 			VehicleProperties bus = Vehicle(p, 0, "City Bus", "Bus", 0);
+			bus.Prefab = BusPrefab();
 			LevelProperties city = Level(bus, 0, "City", "BusPro",
 				(GameMode.eBus, "Drive the route: 3 stops", 3, 0), (GameMode.eBus, "Drive the route: 5 stops", 5, 0),
 				(GameMode.eBus, "Drive the route: 8 stops", 8, 0), (GameMode.eFreedrive, "Free drive in the city", -1, 0));
@@ -17,6 +18,7 @@ public static partial class Scenes {
 				(GameMode.eBus, "Country route: 8 stops", 8, 0), (GameMode.eFreedrive, "Free drive in the country", -1, 0));
 
 			VehicleProperties taxi = Vehicle(p, 1, "Taxi", "Taxi", 500);
+			taxi.Prefab = TaxiPrefab();
 			LevelProperties town = Level(taxi, 0, "Downtown", "IWCity",
 				(GameMode.eTaxi, "Drive 2 passengers", 2, 0), (GameMode.eTaxi, "Drive 4 passengers", 4, 0),
 				(GameMode.eTaxi, "Drive 6 passengers", 6, 0), (GameMode.eFreedrive, "Free drive downtown", -1, 0));

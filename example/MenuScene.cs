@@ -63,7 +63,9 @@ public static partial class Scenes {
 
 		p = Panel(welcome, null, cars, null);
 		welcome.Version = Label(p, "Version");
-		welcome.ProfileName = Label(p, "ProfileName");
+		UIInput nameInput = Add<UIInput>(p, "NameInput");   // the profile name, editable in place
+		nameInput.onSubmit.Add(new EventDelegate(welcome, "OnProfileNameChanged"));
+		welcome.ProfileName = Label(nameInput.gameObject, "ProfileName");
 		welcome.Characters = new Animator[] { Add<Animator>(p, "Driver"), Add<Animator>(p, "Passenger") };
 		welcome.Special1 = Go(p, "Special1");
 		welcome.Special2 = Go(p, "Special2");
@@ -151,6 +153,8 @@ public static partial class Scenes {
 
 		Panel(load, "Loading...", null, null);
 
+		// no script opens the map sheet: a Welcome button does, wired to MenuSheetManager.ActivateSheet(map) as a scene can
+		Add<UIButton>(welcome.Objs[0], "Map").onClick.Add(new EventDelegate(() => { mgr.ActivateSheet(map); }));
 		p = Panel(map, "Select your map", null, welcome);
 		map.XPValue = Label(p, "XP");
 		Button(p, "Next", map, "OnNextButton");
@@ -222,7 +226,8 @@ public static partial class Scenes {
 		LeaderboardManager lm = boards.LeaderboardMgr = Add<LeaderboardManager>(p, "Boards");
 		lm.CoC = Scroller(lm.gameObject, "BoardList");
 		lm.View = lm.CoC.transform.parent.GetComponent<UIScrollView>();
-		lm.Leaderboards = new Leaderboard[] { Board(lm.CoC.gameObject, "XP", "/leaderboard/xp"), Board(lm.CoC.gameObject, "Distance", "/leaderboard/distance") };
+		lm.Leaderboards = new Leaderboard[] { Board<Leaderboard>(lm.CoC.gameObject, "XP", "/leaderboard/xp"),
+			Board<LeaderboardDistance>(lm.CoC.gameObject, "Distance", "/leaderboard/distance"), Board<LeaderboardGameTime>(lm.CoC.gameObject, "PlayTime", "/leaderboard/playtime") };
 
 		p = Panel(changeName, "Profile", null, welcome);
 		changeName.ProfileName = Add<UIInput>(p, "Name");
@@ -316,8 +321,9 @@ public static partial class Scenes {
 	}
 
 	// A leaderboard: its rows (rank and name, value) in a vertical table that fills from the server's pages.
-	static Leaderboard Board(GameObject parent, string name, string url) {
-		Leaderboard lb = Add<Leaderboard>(parent, name + "Board");
+	static T Board<T>(GameObject parent, string name, string url) where T : Leaderboard {
+		T lb = Add<T>(parent, name + "Board");
+		Item(lb.gameObject);
 		lb.URL = url;
 		lb.Loading = Label(lb.gameObject, name + "Loading", "Loading...").gameObject;
 		lb.ShowMe = Label(lb.gameObject, name + "ShowMe", "Show Me");
@@ -328,6 +334,7 @@ public static partial class Scenes {
 		lb.Wrap = Add<SSWrapTable>(view, name + "Rows");
 		for (int i = 0; i < 8; i++) {
 			GameObject row = Go(lb.Wrap.gameObject, "Row" + i);
+			row.transform.localPosition = new Vector3(0f, -100f * i, 0f);
 			Label(row, "Player");
 			Label(row, "Score");
 		}

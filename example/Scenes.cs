@@ -9,6 +9,7 @@ public static partial class Scenes {
 	public static void Register(string server) {
 		Host.RegisterScene("menu", () => BuildMenu(server));
 		Host.RegisterScene("LevelLoader", () => Go(null, "_LevelLoader_").AddComponent<NextLevelLoader>());
+		RegisterLevels();
 	}
 
 	// An asset built once (again if something destroyed it).

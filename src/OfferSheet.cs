@@ -40,6 +40,7 @@ public class OfferSheet : MenuSheet
     TapjoyUnity.Tapjoy.OnVideoComplete += OnVideoComplete;
     TapjoyUnity.Tapjoy.OnEarnedCurrency += OnEarnedCurrency;
     TapjoyUnity.Tapjoy.OnViewDidClose += OnViewDidClose;
+    TapjoyUnity.Tapjoy.OnOffersResponseFailure += OnOffersResponseFailure;
 
 		XPValue.text= _local.XP.ToString();
 		XP.Reset();
@@ -61,6 +62,7 @@ public class OfferSheet : MenuSheet
     TapjoyUnity.Tapjoy.OnVideoComplete -= OnVideoComplete;
     TapjoyUnity.Tapjoy.OnEarnedCurrency -= OnEarnedCurrency;
     TapjoyUnity.Tapjoy.OnViewDidClose -=  OnViewDidClose;
+    TapjoyUnity.Tapjoy.OnOffersResponseFailure -= OnOffersResponseFailure;
 
     if ( _xp > 0 ) {
       _local.XP += _xp;

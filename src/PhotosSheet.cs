@@ -64,6 +64,8 @@ public class PhotosSheet : MenuSheet
   public override void ActivateSheet()
   {
     base.ActivateSheet();
+    Wrap.RedrawAll();
+    _loadTime = Time.time + 0.25f;
   }
 
   public override void OnFadeInCompleted()

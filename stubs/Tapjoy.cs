@@ -9,13 +9,16 @@ namespace TapjoyUnity {
 		public static event Action OnVideoStart;
 		public static event Action OnVideoComplete;
 		public static event Action<int> OnViewDidClose;
+		public static event Action<string> OnOffersResponseFailure;
 
 		public static string UserID { get; private set; }
 		public static int UserLevel { get; private set; }
 
 		public static void SetUserID(string id) { UserID = id; }
 		public static void SetUserLevel(int level) { UserLevel = level; }
-		public static void ShowOffers() { }
+		public static void ShowOffers() {
+			if (OnOffersResponseFailure != null) OnOffersResponseFailure("Not available");
+		}
 
 		public static void GetCurrencyBalance() {
 			if (OnGetCurrencyBalanceResponseFailure != null) OnGetCurrencyBalanceResponseFailure("Not available");

@@ -47,8 +47,9 @@ public class UIGrid : MonoBehaviour {
 	public static int SortVertical(Transform a, Transform b) { return b.localPosition.y.CompareTo(a.localPosition.y); }
 }
 
-// Keeps which child is centered. The scroll view does not move; onFinished fires in the next Update, as when
-// NGUI's spring arrives. Until a child is centered by code, Start centers the one nearest the panel's center.
+// Keeps which child is centered. In the next Update the scroll view moves there at once (telling the panel's
+// onClipMove) and onFinished fires, as when NGUI's spring arrives. Until a child is centered by code, Start
+// centers the one nearest the panel's center.
 public class UICenterOnChild : MonoBehaviour {
 	public delegate void OnFinished();
 
@@ -81,6 +82,12 @@ public class UICenterOnChild : MonoBehaviour {
 	void Update() {
 		if (!_pending) return;
 		_pending = false;
+		UIScrollView view = NGUITools.FindInParents<UIScrollView>(gameObject);
+		if (view != null && centeredObject != null) {
+			Vector3[] c = view.GetComponent<UIPanel>().worldCorners;
+			Vector3 offset = view.transform.InverseTransformPoint(Vector3.Lerp(c[0], c[2], 0.5f)) - view.transform.InverseTransformPoint(centeredObject.transform.position);
+			view.MoveRelative(new Vector3(view.movement == UIScrollView.Movement.Vertical ? 0f : offset.x, view.movement == UIScrollView.Movement.Horizontal ? 0f : offset.y, 0f));
+		}
 		if (onFinished != null) onFinished();
 	}
 }

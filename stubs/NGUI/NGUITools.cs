@@ -1,4 +1,4 @@
-// Stand-in for NGUI (UI asset): NGUITools helpers, UICamera (press state) and UIEventListener.
+// Stand-in for NGUI (UI asset): NGUITools helpers, UICamera (press state, drags) and UIEventListener.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -76,6 +76,12 @@ public static class UICamera {
 		if (pressed) _pressed.Add(go);
 		else _pressed.Remove(go);
 		if (go.activeInHierarchy) Host.SendMessage(go, "OnPress", pressed);
+	}
+
+	// Host: a touch drags across the object by delta: it gets the messages OnDrag(Vector2), one per move of at most 50.
+	public static void Drag(GameObject go, Vector2 delta) {
+		int moves = Math.Max(1, (int)Math.Ceiling(delta.magnitude / 50f));
+		for (int i = 0; i < moves && go.activeInHierarchy; i++) Host.SendMessage(go, "OnDrag", delta / moves);
 	}
 }
 

@@ -74,4 +74,17 @@ public class UIScrollView : MonoBehaviour {
 
 	public Movement movement;
 	public bool restrictWithinPanel = true;
+
+	// Moves the content: the panel one way, its clip region the other, then tells the panel's onClipMove.
+	public void MoveRelative(Vector3 relative) {
+		transform.localPosition += relative;
+		UIPanel panel = GetComponent<UIPanel>();
+		panel.clipOffset -= (Vector2)relative;
+		if (panel.onClipMove != null) panel.onClipMove(panel);
+	}
+
+	// A touch dragging the content (UICamera.Drag), along the view's movement.
+	void OnDrag(Vector2 delta) {
+		MoveRelative(new Vector3(movement == Movement.Vertical ? 0f : delta.x, movement == Movement.Horizontal ? 0f : delta.y, 0f));
+	}
 }

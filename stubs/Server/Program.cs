@@ -11,7 +11,8 @@ using System.Text.Json.Nodes;
 class ServerProfile {
 	public int Id;
 	public string Name, UniqueId, Token, Password;
-	public string SaveKey, Save, SaveSerial, SaveDevice;
+	// SaveKey changes when another device takes the profile over; PutKey is the key the save was put with.
+	public string SaveKey, Save, PutKey;
 	public HashSet<string> Devices = new HashSet<string>();
 	public Dictionary<string, long> Stats = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
 }
@@ -152,7 +153,7 @@ static class Program {
 				return WithProfile(Error("errNoDeviceSlots"), me);
 			}
 			holder.Devices.Add(device);
-			holder.SaveKey = NewKey();
+			holder.SaveKey = NewKey();   // the devices before can no longer put (errSaveSerial) or get (errNoAccess) the save
 			return WithSave(WithProfile(Ok(), holder), holder);
 		}
 		me.Name = name;
@@ -170,7 +171,7 @@ static class Program {
 		return WithSave(WithProfile(Ok(), me), me);
 	}
 
-	// /ptsauth/getsave/ {id, device, savekey}: the server save, unless this device put it there itself.
+	// /ptsauth/getsave/ {id, device, savekey}: the save another device stored (see WithSave), else "".
 	static JsonObject GetSave(JsonObject p) {
 		ServerProfile pr = ById(Num(p["id"]));
 		if (pr == null || pr.SaveKey == null) {
@@ -179,20 +180,16 @@ static class Program {
 		if (Str(p, "savekey") != pr.SaveKey) {
 			return Error("errNoAccess");
 		}
-		JsonObject a = Ok();
+		JsonObject a = WithSave(Ok(), pr);
 		a["id"] = pr.Id;
-		a["savekey"] = pr.SaveKey;
-		if (pr.Save != null && (pr.SaveDevice == null || pr.SaveDevice != Str(p, "device"))) {
-			a["save"] = pr.Save;
-			a["ss"] = pr.SaveSerial;
-		}
-		else {
+		if (!a.ContainsKey("save")) {
 			a["save"] = "";
 		}
 		return a;
 	}
 
-	// /ptsauth/putsave/ {id, save, ss, [device]}: stores the save when ss matches the profile's current savekey.
+	// /ptsauth/putsave/ {id, save, ss, [device]}: stores the save when ss matches the profile's current savekey
+	// (a device whose key another device's takeover replaced gets errSaveSerial).
 	static JsonObject PutSave(JsonObject p) {
 		ServerProfile pr = ById(Num(p["id"]));
 		if (pr == null || pr.SaveKey == null) {
@@ -204,8 +201,7 @@ static class Program {
 			return Error("errSaveSerial");
 		}
 		pr.Save = save;
-		pr.SaveSerial = ss;
-		pr.SaveDevice = Str(p, "device");
+		pr.PutKey = pr.SaveKey;
 		return Ok();
 	}
 
@@ -288,11 +284,13 @@ static class Program {
 		return a;
 	}
 
+	// The save key, and the save when it was put with an earlier key (by a device before this one took the profile
+	// over), with its serial for the current key.
 	static JsonObject WithSave(JsonObject a, ServerProfile pr) {
 		a["savekey"] = pr.SaveKey;
-		if (pr.Save != null) {
+		if (pr.Save != null && pr.PutKey != pr.SaveKey) {
 			a["save"] = pr.Save;
-			a["ss"] = pr.SaveSerial;
+			a["ss"] = SaveSerial(pr.Save, pr.SaveKey);
 		}
 		return a;
 	}

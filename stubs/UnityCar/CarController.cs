@@ -26,6 +26,8 @@ public abstract class CarController : MonoBehaviour {
 		bool startEngine;
 		int gear;
 		GetInput(out throttle, out brake, out steer, out handbrake, out clutch, out startEngine, out gear);
+		throttle = Mathf.Clamp01(throttle);	// pedals: 0..1
+		brake = Mathf.Clamp01(brake);
 		steerInput = steer;
 		drivetrain.gear = gear;
 

@@ -48,7 +48,7 @@ public class ProgressScroller : MonoBehaviour {
 		_current = XPBegin;
 		
 		
-		_timer = vp_Timer.In(StepDuration, OnStepCompleted, Mathf.CeilToInt((float)diff / (float)_step), StepDuration);
+		_timer = vp_Timer.In(StepDuration, OnStepCompleted, Math.Max(1, Mathf.CeilToInt((float)diff / (float)_step)), StepDuration);
 	}
 	
 	
