@@ -204,8 +204,10 @@ public static partial class Scenes {
 		area.StopEffect = Add<ParticleSystem>(stop, "StopEffect").gameObject;
 		area.Avatars = new NPCMovement[0];
 		area.WaitingSpots = new NPCMovementTarget[3];
-		for (int i = 0; i < 3; i++)
+		for (int i = 0; i < 3; i++) {
 			area.WaitingSpots[i] = Place(Add<NPCMovementTarget>(stop, "Spot" + (i + 1)), 3f, 0f, 2f * i - 2f, 0f, 270f);
+			area.WaitingSpots[i].NextTargets = new NPCMovementTarget[0];
+		}
 		stop.transform.position = wp.transform.position + wp.transform.right * 4f;
 		stop.transform.rotation = wp.transform.rotation;
 		return area;

@@ -24,7 +24,9 @@ public static partial class Scenes {
 		v.AddComponent<CarDynamics>().centerOfMass = Go(v, "CenterOfMass").transform;
 		v.AddComponent<BrakeLights>();
 		v.AddComponent<TurnSignals>();
-		v.AddComponent<ReverseLights>().ReverseMat = new Material((Shader)null) { name = "ReverseLights" };
+		ReverseLights rl = v.AddComponent<ReverseLights>();
+		rl.ReverseMat = new Material((Shader)null) { name = "ReverseLights" };
+		rl.InitialIntensity = 1f;
 		v.AddComponent<CarCameras>();
 		CameraSettings cs = v.AddComponent<CameraSettings>();
 		cs.Distance = length + 4f;
@@ -79,6 +81,7 @@ public static partial class Scenes {
 			BusFinalTarget seat = Place(Add<BusFinalTarget>(v, "Seat" + (i + 1)), -0.6f, 0.5f, front - 3f - 1.5f * i);
 			seat.Bus = im;
 			seat.Sit = seat.SnapFinalTarget = true;
+			seat.NextTargets = new NPCMovementTarget[0];
 			im.FinalTargets[i] = seat;
 		}
 		BusPathFinderTarget aisle = Place(Add<BusPathFinderTarget>(v, "Aisle"), 0f, 0.5f, 0f);
@@ -92,6 +95,7 @@ public static partial class Scenes {
 		im.BusDoorAreas = new NPCMovementTarget[] { door };
 		BusDoorExitTarget exit = Place(Add<BusDoorExitTarget>(v, "Exit"), 2.5f, 0f, front - 1.5f);
 		exit.Bus = im;
+		exit.NextTargets = new NPCMovementTarget[0];
 		im.LeaveTargets = new NPCMovementTarget[] { exit };
 		return im;
 	}

@@ -111,6 +111,7 @@ public class SSNotification : MonoBehaviour {
 			_timer.Cancel();
 			_timer = null;
 			_tween.ResetToBeginning();
+			_label.text = string.Empty;	// else ContainsMessage takes the cancelled message as still shown
 			
 			this.gameObject.SetActive(false);
 		}

@@ -1,0 +1,138 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// G9 driving controls, G12 pause and quit, G13 performance: played from the menu into the BusPro and Country levels.
+public class LevelTests {
+	// Menu → Cars → Next → the mission (every one open; day, or night) → Next → the input sheet → Next; the bus once it drives.
+	static BusInputManager Enter(Play p, string mission = "Mission1", string input = "Axis", bool night = false) {
+		p.Do("click Next", "wait 1", "click Cars", "wait 1");
+		foreach (LevelProperties l in p.Find<GameDataProperties>("_GameData_").Vehicles[0].Levels)
+			l.MaxMission = 3;
+		p.Do("click Next", "wait 1", "click " + mission, "click DayNight", night ? "click DayNight" : "", "click Next", "wait 1", "click " + input, "click Next", "wait 1.5");
+		return Object.FindObjectsOfType<BusInputManager>().Single();
+	}
+
+	[Theory]
+	[InlineData("Axis"), InlineData("Tilt"), InlineData("Buttons"), InlineData("Gamepad")]
+	public void EachInputModeDrivesAndSteersTheBus(string mode) {
+		try {
+			using (Play p = new Play()) {
+				Host.JoystickNames = mode == "Gamepad" ? new[] { "Pad" } : new string[0];
+				Host.Acceleration = new Vector3(mode == "Tilt" ? -0.5f : 0f, 0f, 0f);   // tilted left
+				BusInputManager bus = Enter(p, input: mode == "Gamepad" ? "Axis" : mode);
+				Assert.Equal(mode == "Gamepad", ((BusGameManager)GameManager.Instance()).IsGamepad());
+				p.Do("axis Vertical 1", "axis Horizontal -1", "axis ThrottleAxis 1", "axis SteeringAxis -1", "wait 2");
+				Assert.True(bus.transform.position.z > 3f);
+				Assert.True(bus.transform.forward.x < -0.05f);   // turned left
+			}
+		}
+		finally {
+			Host.JoystickNames = new string[0];
+			Host.Acceleration = Vector3.zero;
+		}
+	}
+
+	[Fact]
+	public void BrakeSlowsTheBusAndHoldingItBacksWithReverseLights() {
+		using (Play p = new Play()) {
+			BusInputManager bus = Enter(p);
+			Assert.DoesNotContain("Headlights", p.Do("show"));   // by day
+			p.Do("axis Vertical 1", "wait 2");
+			float speed = bus.drivetrain.velo;
+			p.Do("axis Vertical -1", "wait 0.5");
+			Assert.InRange(bus.drivetrain.velo, 0.5f, speed - 2f);
+			Assert.Equal(1, bus.drivetrain.gear);
+			float z = bus.transform.position.z;
+			p.Do("wait 3");
+			Assert.Equal(bus.drivetrain.firstReverse, bus.drivetrain.gear);
+			Assert.True(bus.drivetrain.velo < -1f && bus.transform.position.z < z);
+			Assert.True(bus.GetComponent<ReverseLights>().ReverseMat.GetFloat("_Intensity") > 1f);
+		}
+	}
+
+	[Fact]
+	public void DoorsIndicatorHornCameraAndHeadlightsActAndUpgradesChangeTheBus() {
+		using (Play p = new Play()) {
+			p.Do("click Next", "wait 1");
+			foreach (UpgradeProperties u in p.Find<GameDataProperties>("_GameData_").Vehicles[0].Upgrades)
+				u.Active = true;
+			BusInputManager bus = Enter(p, night: true), plain = Scenes.BusPrefab().GetComponent<BusInputManager>();
+			Assert.Equal(plain.drivetrain.shiftTime / 2f, bus.drivetrain.shiftTime);
+			Assert.Equal(plain.DangerForce * 3f, bus.DangerForce);
+			Assert.Equal(1.25f, bus.drivetrain.powerMultiplier);
+			Assert.True(bus.GetComponent<Axles>().frontAxle.brakeFrictionTorque > plain.GetComponent<Axles>().frontAxle.brakeFrictionTorque);
+
+			Assert.True(bus.Headlamps.All(h => h.activeSelf));
+			p.Do("click Headlights");
+			Assert.True(bus.Headlamps.All(h => !h.activeSelf));
+
+			p.Do("click Doors", "click DirLeft");
+			Assert.True(bus.DoorsAnimator.GetBool("OpenDoors") && bus.DoorsAudio.isPlaying);
+			Assert.True(bus.GetComponent<TurnSignals>().Left);
+			Assert.Equal(Color.green, p.Find<UISprite>("DirLeft").color);   // lit at the first blink
+			p.Do("click DirLeft", "click Doors");
+			Assert.False(bus.GetComponent<TurnSignals>().Left || bus.DoorsAnimator.GetBool("OpenDoors"));
+
+			GameObject horn = p.Find<UISprite>("Horn").gameObject;
+			UICamera.Press(horn, true);
+			Assert.True(bus.HornAudio.isPlaying);
+			UICamera.Press(horn, false);
+			Assert.False(bus.HornAudio.isPlaying);
+
+			Assert.Contains("CameraName: 3", p.Do("click Camera", "click Camera", "show"));
+			Assert.Equal(bus.transform, Camera.main.transform.parent);   // the top camera rides on the bus
+			Assert.Contains("CameraName: 1", p.Do("click Camera", "click Camera", "show"));
+		}
+	}
+
+	[Fact]
+	public void EscapePausesNoResumesAndYesQuitsKeepingOnlyFreeDriveStats() {
+		using (Play p = new Play()) {
+			BusInputManager bus = Enter(p);
+			p.Do("click Photo", "wait 0.2");   // a photo counts in the game's stats
+			Assert.Single(p.Local.ActiveProfile.Stats);
+			p.Do("axis Vertical 1", "key Escape");
+			Vector3 pos = bus.transform.position;
+			Assert.Contains("QuitText", p.Do("wait 1", "show"));
+			Assert.Equal(0f, Time.timeScale);
+			Assert.Equal(pos, bus.transform.position);
+			p.Do("click No", "wait 0.5");
+			Assert.NotEqual(pos, bus.transform.position);
+			p.Do("axis Vertical 0", "click Exit", "click Yes", "wait 2");
+			Assert.Contains("sheet: Welcome", p.Do("show"));
+			Assert.Empty(p.Local.ActiveProfile.Stats);
+
+			bus = Enter(p, "Mission4");
+			p.Do("axis Vertical 1", "wait 4", "axis Vertical 0", "click Exit", "click Yes", "wait 2");
+			Assert.Contains("sheet: Completed", p.Do("show"));
+			Stats s = p.Local.ActiveProfile.GetNextStats();
+			Assert.True(s.Distance > 10 && s.PlayTime >= 4);
+			Assert.Equal(1, s.GameCount);
+		}
+	}
+
+	[Fact]
+	public void FpsShowsAndAMediumQualityGameSlowerThan20FpsFor3SecondsDropsToLow() {
+		try {
+			using (Play p = new Play()) {
+				PTSGlobals.ShowFPS = true;
+				Enter(p, "Mission1#2");   // the country
+				CountryGameManager gm = (CountryGameManager)GameManager.Instance();
+				Assert.Contains("FPS 30", p.Do("wait 6", "show"));
+				Assert.Equal(PTSQuality.eMedium, p.Local.GameQuality);
+				Host.FrameTime = 0.1f;
+				p.Do("wait 3");
+				Assert.Equal(PTSQuality.eMedium, p.Local.GameQuality);
+				Assert.Contains("FPS 10", p.Do("wait 2", "show"));
+				Assert.Equal(PTSQuality.eLow, p.Local.GameQuality);
+				Assert.Equal(175f, gm.MainCamera.farClipPlane);
+				Assert.Equal(gm.EffectShaders[1], gm.EffectMaterial.shader);
+				Assert.Equal(0, QualitySettings.GetQualityLevel());
+			}
+		}
+		finally {
+			Host.FrameTime = 1f / 30f;
+		}
+	}
+}
