@@ -10,6 +10,7 @@ public static partial class Scenes {
 		Host.RegisterScene("menu", () => BuildMenu(server));
 		Host.RegisterScene("LevelLoader", () => Go(null, "_LevelLoader_").AddComponent<NextLevelLoader>());
 		RegisterLevels();
+		RegisterRace();
 	}
 
 	// An asset built once (again if something destroyed it).
