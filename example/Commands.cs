@@ -38,10 +38,7 @@ public static class Commands {
 				UIInput i = go.GetComponent<UIInput>();
 				if (i == null)
 					return null;
-				return () => {
-					i.value = arg;
-					i.Submit();
-				};
+				return () => i.Type(arg);
 			});
 			case "slide":
 				if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out value))

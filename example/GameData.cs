@@ -12,10 +12,14 @@ public static partial class Scenes {
 			bus.Prefab = BusPrefab();
 			LevelProperties city = Level(bus, 0, "City", "BusPro",
 				(GameMode.eBus, "Drive the route: 3 stops", 3, 0), (GameMode.eBus, "Drive the route: 5 stops", 5, 0),
-				(GameMode.eBus, "Drive the route: 8 stops", 8, 0), (GameMode.eFreedrive, "Free drive in the city", -1, 0));
-			city.UnlockLevel = Level(bus, 1, "Country", "Country",
+				(GameMode.eBus, "Drive the line: 2 stops", -1, 0), (GameMode.eFreedrive, "Free drive in the city", -1, 0));
+			city.Missions[2].SpawnPoint = 0;   // the level's manual line 0 (no stop count: MaxStops -1)
+			LevelProperties country = city.UnlockLevel = Level(bus, 1, "Country", "Country",
 				(GameMode.eBus, "Country route: 3 stops", 3, 0), (GameMode.eBus, "Country route: 5 stops", 5, 0),
 				(GameMode.eBus, "Country route: 8 stops", 8, 0), (GameMode.eFreedrive, "Free drive in the country", -1, 0));
+			country.UnlockLevel = Level(bus, 2, "Uptown", "IWCity",   // the IW city's bus terminal
+				(GameMode.eBus, "Terminal route: 2 stops", 2, 0), (GameMode.eBus, "Terminal route: 3 stops", 3, 0),
+				(GameMode.eBus, "Terminal route: 4 stops", 4, 0), (GameMode.eFreedrive, "Free drive uptown", -1, 0));
 
 			VehicleProperties taxi = Vehicle(p, 1, "Taxi", "Taxi", 500);
 			taxi.Prefab = TaxiPrefab();
@@ -62,6 +66,8 @@ public static partial class Scenes {
 		for (int i = 0; i < missions.Length; i++) {
 			MissionProperties m = l.Missions[i] = Add<MissionProperties>(l.gameObject, "Mission" + (i + 1));
 			(m.Mode, m.Description, m.MaxStops, m.MinimumScore) = missions[i];
+			if (scene == "IWCity")
+				m.SpawnPoint = 0;   // the IW city's missions start in its cell 0_0
 		}
 		return l;
 	}

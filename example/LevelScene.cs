@@ -9,9 +9,9 @@ public static partial class Scenes {
 		foreach (string night in new[] { "", "_Night" }) {
 			bool n = night.Length > 0;
 			// the city: an outer loop with a street through the middle (the upper block is a loop of its own)
-			Host.RegisterScene("BusPro" + night, () => BusLevel<BusGameManager>(n, 20f,
+			Host.RegisterScene("BusPro" + night, () => BusPro(BusLevel<BusGameManager>(n, 20f,
 				new[] { new[] { P(0, 0), P(0, 120), P(0, 240), P(160, 240), P(160, 120), P(160, 0) }, new[] { P(160, 120), P(0, 120), P(0, 240), P(160, 240) } },
-				P(0, 60), P(80, 240), P(80, 120), P(160, 60)));
+				P(0, 60), P(80, 240), P(80, 120), P(160, 60))).TrafficSubLevel = "BusPro_Traffic");
 			// the country: a long loop with a village road across
 			Host.RegisterScene("Country" + night, () => BusLevel<CountryGameManager>(n, 25f,
 				new[] { new[] { P(0, 0), P(0, 300), P(400, 300), P(400, 0) }, new[] { P(0, 0), P(0, 150), P(400, 150), P(400, 0) } },
@@ -174,7 +174,9 @@ public static partial class Scenes {
 							Go(street, "DirectionsPos").transform.position = b + Vector3.up * 5f;
 							lane = Go(street, "Lane");
 						}
-						wp = at[key] = Add<TrafficWaypoint>(lane, "wp" + all.Count);
+						// the first one past a corner of its loop is named for the turn (the bus's direction arrows read it)
+						float turn = Vector3.Cross(a - loop[(i + loop.Length - 1) % loop.Length], b - a).y;
+						wp = at[key] = Add<TrafficWaypoint>(lane, "wp" + all.Count + (k != 1 ? "" : turn > 1f ? "Right" : turn < -1f ? "Left" : ""));
 						wp.transform.position = pos;
 						wp.transform.rotation = Quaternion.LookRotation(b - a);
 						BoxCollider box = wp.gameObject.AddComponent<BoxCollider>();
@@ -182,6 +184,8 @@ public static partial class Scenes {
 						box.size = new Vector3(8f, 4f, 1f);
 						all.Add(wp);
 					}
+					else if (k == n && i < loop.Length - 1 && Vector3.Angle(wp.transform.forward, b - a) > 45f)   // a road joining from the side: face between the ways in (vehicles pass a waypoint facing less than 90° off)
+						wp.transform.rotation = Quaternion.LookRotation(wp.transform.forward + (b - a).normalized);
 					if (prev != null && System.Array.IndexOf(prev.Destinations, wp) < 0) {
 						List<TrafficWaypoint> to = new List<TrafficWaypoint>(prev.Destinations) { wp };
 						prev.Destinations = to.ToArray();
@@ -193,7 +197,7 @@ public static partial class Scenes {
 	}
 
 	// A bus stop on the right of the waypoint (renamed busstop<n>, as BusProRoute finds stops): BusStops/BusStop<n> with the
-	// trigger area, three waiting spots and the stop effect.
+	// trigger area, five waiting spots (room for those getting off) and the stop effect.
 	public static BusStopTriggerArea BusStop(GameObject parent, TrafficWaypoint wp, int n) {
 		wp.name = "busstop" + n;
 		GameObject stop = Go(parent, "BusStop" + n);
@@ -203,9 +207,9 @@ public static partial class Scenes {
 		box.size = new Vector3(8f, 4f, 16f);
 		area.StopEffect = Add<ParticleSystem>(stop, "StopEffect").gameObject;
 		area.Avatars = new NPCMovement[0];
-		area.WaitingSpots = new NPCMovementTarget[3];
-		for (int i = 0; i < 3; i++) {
-			area.WaitingSpots[i] = Place(Add<NPCMovementTarget>(stop, "Spot" + (i + 1)), 3f, 0f, 2f * i - 2f, 0f, 270f);
+		area.WaitingSpots = new NPCMovementTarget[5];
+		for (int i = 0; i < 5; i++) {
+			area.WaitingSpots[i] = Place(Add<NPCMovementTarget>(stop, "Spot" + (i + 1)), 3f, 0f, 2f * i - 4f, 0f, 270f);
 			area.WaitingSpots[i].NextTargets = new NPCMovementTarget[0];
 		}
 		stop.transform.position = wp.transform.position + wp.transform.right * 4f;

@@ -18,6 +18,7 @@ public static partial class Scenes {
 		foreach (VehicleProperties vp in main.GameDataPrefab.GetComponentsInChildren<VehicleProperties>(true)) {
 			CarPaintManager cpm = Add<CarPaintManager>(menuCars, vp.Name);
 			cpm.ItemLight = Add<Light>(cpm.gameObject, "Light");
+			cpm.gameObject.AddComponent<RotateObject>().AxisSpeed = new Vector3(0f, 20f, 0f);   // turning in the showroom
 		}
 
 		GameObject ui = Go(null, "UI Root");
@@ -63,7 +64,7 @@ public static partial class Scenes {
 
 		p = Panel(welcome, null, cars, null);
 		welcome.Version = Label(p, "Version");
-		UIInput nameInput = Add<UIInput>(p, "NameInput");   // the profile name, editable in place
+		UIInput nameInput = TextField(p, "NameInput");   // the profile name, editable in place
 		nameInput.onSubmit.Add(new EventDelegate(welcome, "OnProfileNameChanged"));
 		welcome.ProfileName = Label(nameInput.gameObject, "ProfileName");
 		welcome.Characters = new Animator[] { Add<Animator>(p, "Driver"), Add<Animator>(p, "Passenger") };
@@ -230,8 +231,8 @@ public static partial class Scenes {
 			Board<LeaderboardDistance>(lm.CoC.gameObject, "Distance", "/leaderboard/distance"), Board<LeaderboardGameTime>(lm.CoC.gameObject, "PlayTime", "/leaderboard/playtime") };
 
 		p = Panel(changeName, "Profile", null, welcome);
-		changeName.ProfileName = Add<UIInput>(p, "Name");
-		changeName.Password = Add<UIInput>(p, "Password");
+		changeName.ProfileName = TextField(p, "Name");
+		changeName.Password = TextField(p, "Password");
 		changeName.SaveBtn = Button(p, "Save", changeName, "OnSaveButton");
 		changeName.SelectSave = selectSave;
 		Button(p, "Back", changeName, "OnPrevButton");

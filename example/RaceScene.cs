@@ -13,8 +13,6 @@ public static partial class Scenes {
 			gm.Races = races;
 			gm.LocalSpawnPoints = new[] { races[0].Spawn.gameObject, races[1].Spawn.gameObject };
 			Roads(25f, new[] { P(0, 0), P(0, 400), P(200, 400), P(200, 0) });
-			IWManager iw = Add<IWManager>(null, "IWManager");
-			iw.CellPrefabs = iw.Assets = new GameObject[0];
 		});
 	}
 
@@ -24,7 +22,7 @@ public static partial class Scenes {
 		Transform t = race.transform;
 		t.position = spawn;
 		t.rotation = Quaternion.Euler(0f, yaw, 0f);
-		race.Spawn = Go(race.gameObject, "Spawn").transform;
+		race.Spawn = Place(Go(race.gameObject, "Spawn"), 0f, 0f, 0f);
 		race.Spawn.tag = "SpawnPoint";
 		race.Checkpoints = new Checkpoint[checkpoints.Length];
 		for (int i = 0; i < checkpoints.Length; i++) {

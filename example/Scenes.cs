@@ -11,6 +11,8 @@ public static partial class Scenes {
 		Host.RegisterScene("LevelLoader", () => Go(null, "_LevelLoader_").AddComponent<NextLevelLoader>());
 		RegisterLevels();
 		RegisterRace();
+		RegisterTraffic();
+		RegisterCity();
 	}
 
 	// An asset built once (again if something destroyed it).

@@ -7,7 +7,7 @@ public static partial class Scenes {
 	}
 
 	public static GameObject TaxiPrefab() {
-		return Prefab("Taxi", p => Vehicle<TaxiInputManager>(p, 4.5f, 1));
+		return Prefab("Taxi", p => TaxiParts(Vehicle<TaxiInputManager>(p, 4.5f, 1)));
 	}
 
 	// A player vehicle of that length (m), driven by T on the UnityCar parts: body, trigger, lights, sounds, the driving cameras
@@ -35,6 +35,7 @@ public static partial class Scenes {
 		im.drivetrain = dt;
 		Add<SteeringWheel>(v, "SteeringWheel");
 		BoxCollider trigger = Add<BoxCollider>(v, "BusTrigger");
+		trigger.tag = "IWTrigger";   // what the IW city's effect triggers react to
 		trigger.isTrigger = true;
 		trigger.center = body.center;
 		trigger.size = body.size;
@@ -50,7 +51,11 @@ public static partial class Scenes {
 		im.StopCameras = new[] { im.DrivingCameras[3], Place(Go(v, "StopCamera"), 5f, 3f, 0f, 10f, 270f) };
 		im.ToCameraPos = Go(v, "ToCameraPos").transform;
 		im.FromCameraPos = Go(v, "FromCameraPos").transform;
-		im.HitCameras = new[] { Cam(v, "HitCamera") };
+		// the replay after a hit: the vehicle's recorder and two hit cameras (one follows the person hit, one looks back at the front)
+		SceneRecorder rec = v.AddComponent<SceneRecorder>();
+		rec.Objects = new[] { v.transform };
+		rec.Recursive = false;
+		im.HitCameras = new[] { Cam(v, "HitCamera"), Place(Cam(v, "HitCamera2"), 5f, 3f, front + 8f, 10f, 210f) };
 		im.HitCameras[0].gameObject.AddComponent<CameraSmoothFollow>().enabled = false;
 		im.ReplayCameras = new[] { Cam(v, "ReplayCamera1"), Cam(v, "ReplayCamera2") };
 
@@ -69,25 +74,26 @@ public static partial class Scenes {
 		im.Dashboard.Needles = new[] { needle };
 		im.DoorsAnimator = Add<Animator>(v, "Doors");
 		im.DoorsAudio = im.DoorsAnimator.gameObject.AddComponent<AudioSource>();
+		im.DoorsAnimator.gameObject.AddComponent<BusDoorCallback>().Bus = im;   // the doors animation's event receiver
 		im.AdditionalDoors = new Animator[0];
 		im.HornAudio = Add<AudioSource>(v, "Horn");
 		im.BodyParts = new string[0];
 		im.DirectionPrefabs = new[] { Sign("ArrowLeft"), Sign("ArrowRight"), Sign("ArrowStraight") };
 		im.FinishPrefab = Sign("Finish");
 
-		// passengers: door → aisle → a seat; leaving: the exit
+		// passengers: door → aisle → a seat; leaving: the exit (all at ground level: walkers keep their height)
 		im.FinalTargets = new NPCMovementTarget[seats];
 		for (int i = 0; i < seats; i++) {
-			BusFinalTarget seat = Place(Add<BusFinalTarget>(v, "Seat" + (i + 1)), -0.6f, 0.5f, front - 3f - 1.5f * i);
+			BusFinalTarget seat = Place(Add<BusFinalTarget>(v, "Seat" + (i + 1)), -0.6f, 0f, front - 3f - 1.5f * i);
 			seat.Bus = im;
 			seat.Sit = seat.SnapFinalTarget = true;
 			seat.NextTargets = new NPCMovementTarget[0];
 			im.FinalTargets[i] = seat;
 		}
-		BusPathFinderTarget aisle = Place(Add<BusPathFinderTarget>(v, "Aisle"), 0f, 0.5f, 0f);
+		BusPathFinderTarget aisle = Place(Add<BusPathFinderTarget>(v, "Aisle"), 0f, 0f, 0f);
 		aisle.Bus = im;
 		aisle.NextTargets = im.FinalTargets;
-		BusDoorTarget door = Place(Add<BusDoorTarget>(v, "Door"), 1.4f, 0.3f, front - 1.5f);
+		BusDoorTarget door = Place(Add<BusDoorTarget>(v, "Door"), 1.4f, 0f, front - 1.5f);
 		door.Bus = im;
 		door.ChangeParent = true;
 		door.Parent = v.transform;
@@ -114,6 +120,7 @@ public static partial class Scenes {
 			CapsuleCollider hit = Add<CapsuleCollider>(p, "HitTrigger");
 			hit.isTrigger = true;
 			npc.HitTrigger = hit;
+			Ragdoll(p);
 		});
 	}
 
@@ -131,8 +138,10 @@ public static partial class Scenes {
 		return Place(go.transform, x, y, z, pitch, yaw);
 	}
 
+	// A replay camera: off until a replay; tagged MainCamera, as the one showing then is Camera.main (the replay photo takes its view).
 	static Camera Cam(GameObject parent, string name) {
 		Camera c = Add<Camera>(parent, name);
+		c.tag = "MainCamera";
 		c.gameObject.SetActive(false);
 		return c;
 	}

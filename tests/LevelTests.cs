@@ -5,7 +5,7 @@ using Xunit;
 // G9 driving controls, G12 pause and quit, G13 performance: played from the menu into the BusPro and Country levels.
 public class LevelTests {
 	// Menu → Cars → Next → the mission (every one open; day, or night) → Next → the input sheet → Next; the bus once it drives.
-	static BusInputManager Enter(Play p, string mission = "Mission1", string input = "Axis", bool night = false) {
+	internal static BusInputManager Enter(Play p, string mission = "Mission1", string input = "Axis", bool night = false) {
 		p.Do("click Next", "wait 1", "click Cars", "wait 1");
 		foreach (LevelProperties l in p.Find<GameDataProperties>("_GameData_").Vehicles[0].Levels)
 			l.MaxMission = 3;

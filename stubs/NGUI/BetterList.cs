@@ -9,7 +9,8 @@ public class BetterList<T> : IEnumerable<T> {
 
 	public int size { get { return _items.Count; } }
 	public int Count { get { return _items.Count; } }
-	public T this[int i] { get { return _items[i]; } set { _items[i] = value; } }
+	// Like NGUI's spare buffer, reading just past the end gives the default (IWManager reads a walked path's next entry so).
+	public T this[int i] { get { return i < _items.Count ? _items[i] : default(T); } set { _items[i] = value; } }
 
 	public void Add(T item) { _items.Add(item); }
 	public bool Remove(T item) { return _items.Remove(item); }

@@ -102,6 +102,14 @@ public class UIInput : MonoBehaviour {
 	// Host: the player confirms the text.
 	public void Submit() { Fire(onSubmit); }
 
+	// Host: the player taps the field (it gains the focus), types the text and confirms it (submit; the focus goes).
+	public void Type(string text) {
+		OnSelect(true);
+		value = text;
+		Submit();
+		OnSelect(false);
+	}
+
 	// Called with the message OnSelect when the field gains or loses the keyboard focus.
 	protected virtual void OnSelect(bool isSelected) { }
 

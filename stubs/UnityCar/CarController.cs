@@ -33,7 +33,11 @@ public abstract class CarController : MonoBehaviour {
 
 		float dt = Time.fixedDeltaTime;
 		Rigidbody rb = rigidbody;
-		bool physical = rb != null && !rb.isKinematic;
+		if (rb != null && rb.isKinematic) {   // a kinematic body is held where it is (the bus at a stop, after a crash)
+			drivetrain.velo = 0f;
+			return;
+		}
+		bool physical = rb != null;
 		float v = physical ? Vector3.Dot(rb.velocity, transform.forward) : drivetrain.velo;
 		int dir = Math.Sign(drivetrain.gear);
 		if (drivetrain.autoReverse) {

@@ -45,13 +45,27 @@ namespace UnityEngine {
 	public struct AnimatorTransitionInfo {
 		public bool IsName(string name) { return false; }
 	}
-	// Holds the parameters set; a state has a name only once CrossFade named it; no root motion.
+	// Holds the parameters set; a state has a name only once CrossFade named it. Plain root motion: each frame, while enabled, the
+	// step is the "Speed" parameter (m/s) along the object's forward, slower the more "Direction" (degrees) turns, none from 90°
+	// (turning on the spot), handed to OnAnimatorMove; then OnAnimatorIK, and the look-at set there turns the "Head" bone
+	// towards its position by its weight.
 	public class Animator : Behaviour {
 		readonly Dictionary<string, object> _params = new Dictionary<string, object>();
 		string _state;
+		Vector3 _delta, _lookAt;
+		float _lookWeight;
 		public float speed = 1f;
-		public Vector3 deltaPosition { get { return Vector3.zero; } }
+		public Vector3 deltaPosition { get { return _delta; } }
 		public Quaternion rootRotation { get { return transform.rotation; } }
+
+		internal override void EngineUpdate() {
+			_delta = transform.forward * (GetFloat("Speed") * Math.Max(0f, (float)Math.Cos(GetFloat("Direction") * Mathf.Deg2Rad)) * speed * Time.deltaTime);
+			Host.SendMessage(gameObject, "OnAnimatorMove");
+			Host.SendMessage(gameObject, "OnAnimatorIK", 0);
+			Transform head = _lookWeight > 0f ? GetBoneTransform(HumanBodyBones.Head) : null;
+			if (head != null && _lookAt != head.position)
+				head.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(_lookAt - head.position), _lookWeight);
+		}
 
 		public void SetBool(string name, bool value) { _params[name] = value; }
 		public bool GetBool(string name) { return _params.TryGetValue(name, out object v) && (bool)v; }
@@ -67,8 +81,8 @@ namespace UnityEngine {
 		public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
 		public void SetIKRotation(AvatarIKGoal goal, Quaternion rotation) { }
 		public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
-		public void SetLookAtPosition(Vector3 position) { }
-		public void SetLookAtWeight(float weight, float bodyWeight = 0f, float headWeight = 1f, float eyesWeight = 0f, float clampWeight = 0.5f) { }
+		public void SetLookAtPosition(Vector3 position) { _lookAt = position; }
+		public void SetLookAtWeight(float weight, float bodyWeight = 0f, float headWeight = 1f, float eyesWeight = 0f, float clampWeight = 0.5f) { _lookWeight = weight; }
 		// A descendant named like the bone (e.g. "Hips"), else null.
 		public Transform GetBoneTransform(HumanBodyBones bone) {
 			return GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == bone.ToString());
@@ -101,6 +115,11 @@ namespace UnityEngine {
 		public Material material {
 			get { if (sharedMaterials.Length == 0) sharedMaterials = new[] { new Material((Shader)null) }; return sharedMaterials[0]; }
 			set { if (sharedMaterials.Length == 0) sharedMaterials = new Material[1]; sharedMaterials[0] = value; }
+		}
+		bool _visible;
+		// Seen by the cameras while enabled (no culling): OnBecameVisible / OnBecameInvisible to its object as that changes.
+		internal override void EngineUpdate() {
+			if (_visible != enabled) Host.SendMessage(gameObject, (_visible = enabled) ? "OnBecameVisible" : "OnBecameInvisible");
 		}
 	}
 	public class MeshRenderer : Renderer { }

@@ -138,6 +138,12 @@ namespace UnityEngine {
 				foreach (object e in (IList)v) list.Add(Remap(e, map));
 				return list;
 			}
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>)) {   // a copy's own (e.g. the Animator's parameters)
+				var dict = (IDictionary)Activator.CreateInstance(t);
+				map[v] = dict;
+				foreach (DictionaryEntry e in (IDictionary)v) dict[Remap(e.Key, map)] = Remap(e.Value, map);
+				return dict;
+			}
 			if (v is Delegate d) {
 				Delegate result = null;
 				foreach (Delegate part in d.GetInvocationList())

@@ -426,7 +426,7 @@ public class PTSInputManager : CarController
 
     private void OnHitCameraChanged() {
         Tag num = UIToggle.current.GetComponent<Tag>();
-        HitCameras[num.IntValue].enabled = UIToggle.current.value;
+        HitCameras[num.IntValue].gameObject.SetActive(UIToggle.current.value);
     }
 
     protected virtual void OnHitContinue()

@@ -350,6 +350,7 @@ public class SimpleTraffic : MonoBehaviour {
     }
 
     public void Reset() {
+        if (_next != null) _next.RemoveSimpleVehicle(this);
         _next = null;
         _forward = null;
     }

@@ -822,7 +822,8 @@ public class IWManager : MonoBehaviour
 						cellToFind--;
 						ird.path = path;
 						path = new BetterList<IWPathData>();
-						foundRoutes.Add(ird);
+						// a target of its own (with its own path): the walk may come by here again
+						foundRoutes.Add(new IWRouteData(ird.x, ird.y, ird.entry) { celldata = ird.celldata, destination = true, type = ird.type, path = ird.path });
 
 						minDestDistance = origdist;
 
@@ -1507,7 +1508,7 @@ public class IWManager : MonoBehaviour
 			IWPathData pd = _pathPool[_pathPool.size-1];
 			_pathPool.RemoveAt(_pathPool.size-1);
 
-			if (pd.X == _routeTarget.x && pd.Y == _routeTarget.y)
+			if (pd.X == _routeTarget.x && pd.Y == _routeTarget.y && pd.entry == _routeTarget.entry)
 			{
 				List<IWPathData> path = new List<IWPathData>();
 				string k = string.Empty;

@@ -50,6 +50,7 @@ public class NPCAgent : MonoBehaviour {
 	}
 	
 	void Start() {
+		StartNavigation();
 	}
 	
 	public void Initialize() {
