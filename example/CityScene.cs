@@ -175,13 +175,7 @@ public static partial class Scenes {
 	static void TerminalStop(GameObject stop) {
 		BusStopTriggerArea area = stop.AddComponent<BusStopTriggerArea>();
 		Trigger(stop, 8f, 16f).center = new Vector3(-5f, 0f, 0f);
-		area.StopEffect = Add<ParticleSystem>(stop, "StopEffect").gameObject;
-		area.Avatars = new NPCMovement[0];
-		area.WaitingSpots = new NPCMovementTarget[3];
-		for (int i = 0; i < 3; i++) {
-			area.WaitingSpots[i] = Place(Add<NPCMovementTarget>(stop, "Spot" + (i + 1)), 3f, 0f, 2f * i - 2f, 0f, 270f);
-			area.WaitingSpots[i].NextTargets = new NPCMovementTarget[0];
-		}
+		Waiting(area, stop, 3);
 	}
 
 	// A taxi stop (facing the way the taxi comes, the road on its left): the customer's spot on the kerb, where a passenger

@@ -205,16 +205,21 @@ public static partial class Scenes {
 		BoxCollider box = area.gameObject.AddComponent<BoxCollider>();
 		box.isTrigger = true;
 		box.size = new Vector3(8f, 4f, 16f);
-		area.StopEffect = Add<ParticleSystem>(stop, "StopEffect").gameObject;
-		area.Avatars = new NPCMovement[0];
-		area.WaitingSpots = new NPCMovementTarget[5];
-		for (int i = 0; i < 5; i++) {
-			area.WaitingSpots[i] = Place(Add<NPCMovementTarget>(stop, "Spot" + (i + 1)), 3f, 0f, 2f * i - 4f, 0f, 270f);
-			area.WaitingSpots[i].NextTargets = new NPCMovementTarget[0];
-		}
+		Waiting(area, stop, 5);
 		stop.transform.position = wp.transform.position + wp.transform.right * 4f;
 		stop.transform.rotation = wp.transform.rotation;
 		return area;
+	}
+
+	// What a stop area holds: the stop effect and `spots` waiting spots 2 m apart, 3 m back from the kerb.
+	static void Waiting(BusStopTriggerArea area, GameObject stop, int spots) {
+		area.StopEffect = Add<ParticleSystem>(stop, "StopEffect").gameObject;
+		area.Avatars = new NPCMovement[0];
+		area.WaitingSpots = new NPCMovementTarget[spots];
+		for (int i = 0; i < spots; i++) {
+			area.WaitingSpots[i] = Place(Add<NPCMovementTarget>(stop, "Spot" + (i + 1)), 3f, 0f, 2f * i - (spots - 1), 0f, 270f);
+			area.WaitingSpots[i].NextTargets = new NPCMovementTarget[0];
+		}
 	}
 }
 

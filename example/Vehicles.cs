@@ -109,18 +109,8 @@ public static partial class Scenes {
 	// A waiting pedestrian the bus stops spawn.
 	public static GameObject PassengerPrefab() {
 		return Prefab("Passenger", p => {
-			p.layer = 10;
-			p.AddComponent<CharacterController>();
-			p.AddComponent<Animator>();
 			p.AddComponent<Tag>();
-			Material skin = new Material((Shader)null) { name = "Skin" };
-			NPCBusMovement npc = p.AddComponent<NPCBusMovement>();
-			npc.Skins = npc.Clothes = new[] { skin };
-			Add<SkinnedMeshRenderer>(p, "Body").sharedMaterials = new[] { skin, skin };
-			CapsuleCollider hit = Add<CapsuleCollider>(p, "HitTrigger");
-			hit.isTrigger = true;
-			npc.HitTrigger = hit;
-			Ragdoll(p);
+			Walker<NPCBusMovement>(p);
 		});
 	}
 

@@ -31,6 +31,7 @@ public sealed class Play : IDisposable {
 		Host.Reset();
 		foreach (var s in _statics)
 			s.Key.SetValue(null, s.Value);
+		UnityEngine.Random.InitState(1);
 		Log.Clear();
 		Host.Log = Log.Add;
 		Host.LoadScene(scene);
