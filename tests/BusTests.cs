@@ -92,6 +92,13 @@ public class BusTests {
 				Assert.False(area.StopEffect.activeSelf);
 				if (stop == route[0])
 					Assert.Contains("Please wait! Passengers are still moving!", p.Do("click Doors"));   // still boarding
+				else {   // accelerating while they still board waits; once they sit, the bus drives off (the doors open)
+					string leaving = p.Do("axis Vertical 1");
+					for (int i = 0; i < 60 && bus.rigidbody.isKinematic; i++)
+						leaving += p.Do("wait 0.5");
+					leaving += p.Do("axis Vertical 0", "click Doors", "wait 2");
+					Assert.Matches("Please wait! Passengers are still moving!(.|\n)*You can start driving!", leaving);
+				}
 				Leave(p, bus);
 				Assert.False(bus.rigidbody.isKinematic);   // free to drive on
 				int inStop = gm.Stats.BusPassengers - before, outStop = aboard + inStop - Aboard(bus).Length;

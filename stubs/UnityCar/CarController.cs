@@ -35,6 +35,7 @@ public abstract class CarController : MonoBehaviour {
 		Rigidbody rb = rigidbody;
 		if (rb != null && rb.isKinematic) {   // a kinematic body is held where it is (the bus at a stop, after a crash)
 			drivetrain.velo = 0f;
+			drivetrain.throttle = throttle;
 			return;
 		}
 		bool physical = rb != null;
