@@ -154,8 +154,6 @@ public static partial class Scenes {
 
 		Panel(load, "Loading...", null, null);
 
-		// no script opens the map sheet: a Welcome button does, wired to MenuSheetManager.ActivateSheet(map) as a scene can
-		Add<UIButton>(welcome.Objs[0], "Map").onClick.Add(new EventDelegate(() => { mgr.ActivateSheet(map); }));
 		p = Panel(map, "Select your map", null, welcome);
 		map.XPValue = Label(p, "XP");
 		Button(p, "Next", map, "OnNextButton");

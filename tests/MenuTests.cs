@@ -79,15 +79,10 @@ public class MenuTests {
 	}
 
 	[Fact]
-	public void PlayersWithXPGoStraightToTheLevelAndTheMapSheetPlaysBusPro() {
+	public void PlayersWithXPGoStraightToTheLevel() {
 		using (Play p = new Play()) {
 			p.Local.XP = 10;
 			p.Do("click Next", "wait 1", "click Cars", "wait 1", "click Next", "wait 1", "click DayNight", "click Next", "wait 1");
-			AssertAskedFor(p, "BusPro");
-
-			p.Start();
-			Assert.Contains("Map selection is coming soon!", p.Do("click Map", "wait 1"));
-			p.Do("click Next", "wait 1");
 			AssertAskedFor(p, "BusPro");
 		}
 	}
@@ -122,24 +117,31 @@ public class MenuTests {
 	}
 
 	[Fact]
-	public void GalleryListsNewestFirstDeletesAndReloadsOnReturn() {
+	public void GalleryListsNewestFirstBrowsesRoundDeletesAndReloadsOnReturn() {
 		using (Play p = new Play(start: false)) {
 			Directory.CreateDirectory(p.Data);
-			foreach (int n in new[] { 2, 10, 9 })
+			foreach (int n in new[] { 2, 10, 9, 4, 7, 5 })
 				File.WriteAllText(Path.Combine(p.Data, "PTS_" + n + ".jpg"), "photo" + n);
 			p.Start();
 			p.Do("click Next", "wait 1", "click Photos", "wait 1");
 			UITexture photo = p.Find<UITexture>("Photo1");
 			Assert.Equal("photo10", System.Text.Encoding.ASCII.GetString(((Texture2D)photo.mainTexture).EncodeToJPG()));
-			Assert.Contains("Number: 1 / 3", p.Do("show"));
+			Assert.Contains("Number: 1 / 6", p.Do("show"));
 
-			Assert.Contains("Number: 1 / 2", p.Do("click Delete", "wait 1", "show"));
+			Assert.Contains("Number: 1 / 5", p.Do("click Delete", "wait 1", "show"));
 			Assert.False(File.Exists(Path.Combine(p.Data, "PTS_10.jpg")));
 			p.Do("click Back", "wait 1", "click Photos", "wait 1");
 			Assert.True(photo.mainTexture != null);   // the textures are freed when the sheet closes
 			Assert.Equal("photo9", System.Text.Encoding.ASCII.GetString(((Texture2D)photo.mainTexture).EncodeToJPG()));
 
-			p.Do("click Delete", "click Delete", "click Back", "wait 1");
+			// three items show five photos: the one left behind goes round to the other end with the next photo
+			string on = p.Do("drag PhotoList -100 0", "wait 1", "drag PhotoList -100 0", "wait 1", "show");
+			Assert.Contains("Number: 4 / 5", on);
+			Assert.DoesNotContain("Number: 1 / 5", on);
+			Assert.Equal("photo4", System.Text.Encoding.ASCII.GetString(((Texture2D)photo.mainTexture).EncodeToJPG()));
+			Assert.Contains("Number: 5 / 5", p.Do("drag PhotoList 300 0", "wait 1", "show"));   // back past the first
+
+			p.Do("click Delete", "click Delete", "click Delete", "click Delete", "click Delete", "click Back", "wait 1");
 			Assert.Contains("No images in gallery", p.Do("click Photos", "wait 1"));
 		}
 	}

@@ -49,7 +49,7 @@ public class UIGrid : MonoBehaviour {
 
 // Keeps which child is centered. In the next Update the scroll view moves there at once (telling the panel's
 // onClipMove) and onFinished fires, as when NGUI's spring arrives. Until a child is centered by code, Start
-// centers the one nearest the panel's center.
+// centers the one nearest the panel's center; so does the end of a drag (Recenter).
 public class UICenterOnChild : MonoBehaviour {
 	public delegate void OnFinished();
 
@@ -63,7 +63,10 @@ public class UICenterOnChild : MonoBehaviour {
 	}
 
 	void Start() {
-		if (centeredObject != null) return;
+		if (centeredObject == null) Recenter();
+	}
+
+	public void Recenter() {
 		UIPanel panel = NGUITools.FindInParents<UIPanel>(gameObject);
 		Vector3[] corners = panel != null ? panel.worldCorners : null;
 		Vector3 center = panel != null ? Vector3.Lerp(corners[0], corners[2], 0.5f) : transform.position;
@@ -93,7 +96,8 @@ public class UICenterOnChild : MonoBehaviour {
 }
 
 // Lays its children out one itemSize apart along the scroll view's movement and gives each its index through
-// onInitializeItem (go, wrapIndex, realIndex), realIndex counted from the position.
+// onInitializeItem (go, wrapIndex, realIndex), realIndex counted from the position. As the panel's clip moves, an item
+// more than half the items' span from the clip's center goes round to the other end and is given its new index.
 public class UIWrapContent : MonoBehaviour {
 	public delegate void OnInitializeItem(GameObject go, int wrapIndex, int realIndex);
 
@@ -113,6 +117,27 @@ public class UIWrapContent : MonoBehaviour {
 		for (int i = 0; i < t.childCount; i++)
 			t.GetChild(i).localPosition = horizontal ? new Vector3(i * itemSize, 0f, 0f) : new Vector3(0f, -i * itemSize, 0f);
 		for (int i = 0; i < t.childCount; i++) UpdateItem(t.GetChild(i), i);
+		UIPanel panel = NGUITools.FindInParents<UIPanel>(gameObject);
+		if (panel != null) panel.onClipMove += OnMove;
+	}
+
+	void OnMove(UIPanel panel) {
+		bool horizontal = Horizontal;
+		Transform t = transform;
+		Vector3[] c = panel.worldCorners;
+		Vector3 center = t.InverseTransformPoint(Vector3.Lerp(c[0], c[2], 0.5f));
+		float span = itemSize * t.childCount;
+		for (int i = 0; i < t.childCount; i++) {
+			Transform item = t.GetChild(i);
+			Vector3 pos = item.localPosition;
+			float d = horizontal ? pos.x - center.x : pos.y - center.y;
+			if (Mathf.Abs(d) <= span / 2f) continue;
+			float move = d > 0f ? -span : span;
+			if (horizontal) pos.x += move;
+			else pos.y += move;
+			item.localPosition = pos;
+			UpdateItem(item, i);
+		}
 	}
 
 	protected virtual void UpdateItem(Transform item, int index) {

@@ -78,10 +78,12 @@ public static class UICamera {
 		if (go.activeInHierarchy) Host.SendMessage(go, "OnPress", pressed);
 	}
 
-	// Host: a touch drags across the object by delta: it gets the messages OnDrag(Vector2), one per move of at most 50.
+	// Host: a touch drags across the object by delta: it gets the messages OnDrag(Vector2), one per move of at most 50,
+	// then OnDragEnd as the touch lifts.
 	public static void Drag(GameObject go, Vector2 delta) {
 		int moves = Math.Max(1, (int)Math.Ceiling(delta.magnitude / 50f));
 		for (int i = 0; i < moves && go.activeInHierarchy; i++) Host.SendMessage(go, "OnDrag", delta / moves);
+		if (go.activeInHierarchy) Host.SendMessage(go, "OnDragEnd");
 	}
 }
 

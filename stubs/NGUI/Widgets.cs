@@ -87,4 +87,10 @@ public class UIScrollView : MonoBehaviour {
 	void OnDrag(Vector2 delta) {
 		MoveRelative(new Vector3(movement == Movement.Vertical ? 0f : delta.x, movement == Movement.Horizontal ? 0f : delta.y, 0f));
 	}
+
+	// The touch lifted: a centered list centers the child nearest the middle.
+	void OnDragEnd() {
+		UICenterOnChild center = GetComponentInChildren<UICenterOnChild>();
+		if (center != null) center.Recenter();
+	}
 }
