@@ -22,9 +22,16 @@ public static class Commands {
 		float value;
 		switch (cmd) {
 			case "show": return Show();
-			case "click": return Act(name, "enabled button or toggle", go => {
+			case "click": return Act(name, "enabled button, toggle or pressable", go => {
 				UIButton b = go.GetComponent<UIButton>();
 				UIToggle t = go.GetComponent<UIToggle>();
+				UIEventListener l = go.GetComponent<UIEventListener>();
+				if (b == null && t == null && l != null && l.onPress != null)
+					return () => {   // a touch held for one frame
+						UICamera.Press(go, true);
+						Step();
+						UICamera.Press(go, false);
+					};
 				if (b == null ? t == null : !b.isEnabled)
 					return null;
 				return () => {
@@ -67,6 +74,16 @@ public static class Commands {
 					return "not a number: " + arg;
 				Host.SetAxis(name, value);
 				return "";
+			case "tilt":
+				if (!float.TryParse(name, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+					return "not a number: " + name;
+				Host.Acceleration = new Vector3(value, 0f, 0f);
+				return "";
+			case "fps":
+				if (!float.TryParse(name, NumberStyles.Float, CultureInfo.InvariantCulture, out value) || value <= 0f)
+					return "not a positive number: " + name;
+				Host.FrameTime = 1f / value;
+				return "";
 			case "wait":
 				if (!float.TryParse(name, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 					return "not a number: " + name;
@@ -74,7 +91,7 @@ public static class Commands {
 					Step();
 				return "";
 			case "quit": return "";
-			default: return "unknown command: " + cmd + " (show, click NAME, type NAME TEXT, slide NAME VALUE, drag NAME DX DY, key KEYCODE, axis NAME VALUE, wait SECONDS, quit)";
+			default: return "unknown command: " + cmd + " (show, click NAME, type NAME TEXT, slide NAME VALUE, drag NAME DX DY, key KEYCODE, axis NAME VALUE, tilt X, fps N, wait SECONDS, quit)";
 		}
 	}
 
@@ -139,6 +156,14 @@ public static class Commands {
 		}
 		if (buttons.Count > 0)
 			sb.Append("\nbuttons: " + string.Join(" ", buttons));
+		foreach (GameObject go in Active()) {   // in a level: the player's vehicle, the traffic and the walkers on foot
+			PTSInputManager player = go.GetComponent<PTSInputManager>();
+			if (player != null)
+				sb.Append("\n" + go.name + ": " + go.transform.position + string.Format(CultureInfo.InvariantCulture, " {0:F1} m/s", player.drivetrain.velo));
+			else if (go.GetComponent<TrafficLogic>() != null || go.GetComponent<SimpleTraffic>() != null
+					|| go.GetComponent<NPCMovement>() != null && NGUITools.FindInParents<PTSInputManager>(go) == null)
+				sb.Append("\n" + go.name + ": " + go.transform.position);
+		}
 		foreach (GameObject go in Active()) {
 			SSNotification n = go.GetComponent<SSNotification>();
 			string text = n != null ? go.GetComponent<UILabel>().text : null;

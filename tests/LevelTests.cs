@@ -16,20 +16,13 @@ public class LevelTests {
 	[Theory]
 	[InlineData("Axis"), InlineData("Tilt"), InlineData("Buttons"), InlineData("Gamepad")]
 	public void EachInputModeDrivesAndSteersTheBus(string mode) {
-		try {
-			using (Play p = new Play()) {
-				Host.JoystickNames = mode == "Gamepad" ? new[] { "Pad" } : new string[0];
-				Host.Acceleration = new Vector3(mode == "Tilt" ? -0.5f : 0f, 0f, 0f);   // tilted left
-				BusInputManager bus = Enter(p, input: mode == "Gamepad" ? "Axis" : mode);
-				Assert.Equal(mode == "Gamepad", ((BusGameManager)GameManager.Instance()).IsGamepad());
-				p.Do("axis Vertical 1", "axis Horizontal -1", "axis ThrottleAxis 1", "axis SteeringAxis -1", "wait 2");
-				Assert.True(bus.transform.position.z > 3f);
-				Assert.True(bus.transform.forward.x < -0.05f);   // turned left
-			}
-		}
-		finally {
-			Host.JoystickNames = new string[0];
-			Host.Acceleration = Vector3.zero;
+		using (Play p = new Play()) {
+			Host.JoystickNames = mode == "Gamepad" ? new[] { "Pad" } : new string[0];
+			BusInputManager bus = Enter(p, input: mode == "Gamepad" ? "Axis" : mode);
+			Assert.Equal(mode == "Gamepad", ((BusGameManager)GameManager.Instance()).IsGamepad());
+			p.Do(mode == "Tilt" ? "tilt -0.5" : "axis Horizontal -1", "axis Vertical 1", "axis ThrottleAxis 1", "axis SteeringAxis -1", "wait 2");   // tilted left
+			Assert.True(bus.transform.position.z > 3f);
+			Assert.True(bus.transform.forward.x < -0.05f);   // turned left
 		}
 	}
 
@@ -74,11 +67,9 @@ public class LevelTests {
 			p.Do("click DirLeft", "click Doors");
 			Assert.False(bus.GetComponent<TurnSignals>().Left || bus.DoorsAnimator.GetBool("OpenDoors"));
 
-			GameObject horn = p.Find<UISprite>("Horn").gameObject;
-			UICamera.Press(horn, true);
-			Assert.True(bus.HornAudio.isPlaying);
-			UICamera.Press(horn, false);
-			Assert.False(bus.HornAudio.isPlaying);
+			Assert.False(bus.HornAudio.loop);
+			p.Do("click Horn");   // pressed for a frame: it sounded (looping while held), and stopped
+			Assert.True(bus.HornAudio.loop && !bus.HornAudio.isPlaying);
 
 			Assert.Contains("CameraName: 3", p.Do("click Camera", "click Camera", "show"));
 			Assert.Equal(bus.transform, Camera.main.transform.parent);   // the top camera rides on the bus
@@ -114,25 +105,20 @@ public class LevelTests {
 
 	[Fact]
 	public void FpsShowsAndAMediumQualityGameSlowerThan20FpsFor3SecondsDropsToLow() {
-		try {
-			using (Play p = new Play()) {
-				PTSGlobals.ShowFPS = true;
-				Enter(p, "Mission1#2");   // the country
-				CountryGameManager gm = (CountryGameManager)GameManager.Instance();
-				Assert.Contains("FPS 30", p.Do("wait 6", "show"));
-				Assert.Equal(PTSQuality.eMedium, p.Local.GameQuality);
-				Host.FrameTime = 0.1f;
-				p.Do("wait 3");
-				Assert.Equal(PTSQuality.eMedium, p.Local.GameQuality);
-				Assert.Contains("FPS 10", p.Do("wait 2", "show"));
-				Assert.Equal(PTSQuality.eLow, p.Local.GameQuality);
-				Assert.Equal(175f, gm.MainCamera.farClipPlane);
-				Assert.Equal(gm.EffectShaders[1], gm.EffectMaterial.shader);
-				Assert.Equal(0, QualitySettings.GetQualityLevel());
-			}
-		}
-		finally {
-			Host.FrameTime = 1f / 30f;
+		using (Play p = new Play()) {
+			PTSGlobals.ShowFPS = true;
+			Enter(p, "Mission1#2");   // the country
+			CountryGameManager gm = (CountryGameManager)GameManager.Instance();
+			Assert.Contains("FPS 30", p.Do("wait 6", "show"));
+			Assert.Equal(PTSQuality.eMedium, p.Local.GameQuality);
+			p.Do("fps 10", "wait 3");
+			Assert.Equal(PTSQuality.eMedium, p.Local.GameQuality);
+			Assert.Contains("FPS 10", p.Do("wait 2", "show"));
+			Assert.Equal(PTSQuality.eLow, p.Local.GameQuality);
+			Assert.Equal(175f, gm.MainCamera.farClipPlane);
+			Assert.Equal(gm.EffectShaders[1], gm.EffectMaterial.shader);
+			Assert.Equal(0, QualitySettings.GetQualityLevel());
+			Assert.Contains("Low(on)", p.Do("click Exit", "click Yes", "wait 2", "click Options", "wait 1", "show"));
 		}
 	}
 }

@@ -113,7 +113,7 @@ namespace UnityEngine {
 			_objects.RemoveAll(go => go._destroyed || go._asset);
 		}
 
-		// For tests: an empty world at time zero; the registered scenes stay.
+		// For tests: an empty world at time zero, the device as it starts; the registered scenes stay.
 		public static void Reset() {
 			foreach (GameObject go in _objects) if (!go._asset) Kill(go, false);
 			_objects.Clear();
@@ -131,6 +131,9 @@ namespace UnityEngine {
 			Physics.Reset();
 			PlayerPrefs.Forget();
 			QuitRequested = false;
+			FrameTime = 1f / 30f;
+			Acceleration = Vector3.zero;
+			JoystickNames = new string[0];
 		}
 
 		// Lifecycle
