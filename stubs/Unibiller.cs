@@ -1,4 +1,5 @@
-// Stand-in for the Unibill in-app purchase SDK (Unibiller): no store; a purchase never completes.
+// Stand-in for the Unibill in-app purchase SDK (Unibiller): no store; it reports ready, and a purchase never completes.
+using System;
 using System.Collections.Generic;
 
 public class PurchasableItem {
@@ -7,6 +8,12 @@ public class PurchasableItem {
 
 public static class Unibiller {
 	static readonly Dictionary<string, int> _purchases = new Dictionary<string, int>();
+
+	public static event Action<bool> onBillerReady;
+
+	public static void Initialise() {
+		if (onBillerReady != null) onBillerReady(true);
+	}
 
 	public static PurchasableItem GetPurchasableItemById(string id) { return new PurchasableItem(); }
 

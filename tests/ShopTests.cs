@@ -8,17 +8,12 @@ public class ShopTests {
 	static GameDataProperties Data { get { return GameObject.Find("_GameData_").GetComponent<GameDataProperties>(); } }
 
 	[Fact]
-	public void ShopIsNotReadyThenStartsAPurchaseThatNeverCompletesAndARecordedOneUnlocksAllCars() {
+	public void TheReadyShopStartsAPurchaseThatNeverCompletesAndARecordedOneUnlocksAllCars() {
 		using (Play p = new Play()) {
 			string shop = p.Do("click Next", "wait 1", "click Shop", "wait 1", "show");
-			Assert.Contains("Price: €?.??", shop);
 			Assert.Contains("notification: Unlock all missions", shop);
-			string refused = p.Do("click BuyCars", "click Restore", "wait 16");
-			Assert.Contains("[notification] Shop not ready!\n[notification] Check your internet connection", refused);
-
-			PTSGlobals.BillerReady = true;   // nothing in the game sets it: the Unibill set-up script is not in src/
-			Assert.Contains("Price: €1.99", p.Do("click com.jallerel.pts.cars", "wait 1", "show"));
-			p.Do("click BuyCars", "wait 1");
+			Assert.Contains("Price: €1.99", p.Do("click com.jallerel.pts.cars", "wait 1", "show"));   // no store price: the shop's own
+			Assert.Contains("[notification] Restoring purchases...", p.Do("click BuyCars", "click Restore", "wait 16"));
 			Assert.Equal(0, p.Local.Flags);
 			Assert.True(p.Local.IsAds());
 
@@ -34,7 +29,6 @@ public class ShopTests {
 	[Fact]
 	public void EachProductUnlocksWhatItsIdSaysAndTheUnlocksHoldAfterARestart() {
 		using (Play p = new Play()) {
-			PTSGlobals.BillerReady = true;
 			p.Do("click Next", "wait 1", "click Shop", "wait 1");
 			foreach (string id in new[] { "levels", "upgrades", "doublexp" })
 				Unibiller.TestRecordPurchase("com.jallerel.pts." + id);

@@ -110,6 +110,9 @@ public class MainMenuManager : MonoBehaviour {
 			load = true;
 			
 			_local.SaveGameLoaded = true;
+
+			Unibiller.onBillerReady += ready => PTSGlobals.BillerReady = ready;
+			Unibiller.Initialise();
 		}
 		
 		
