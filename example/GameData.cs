@@ -27,8 +27,8 @@ public static partial class Scenes {
 				(GameMode.eTaxi, "Drive 2 passengers", 2, 0), (GameMode.eTaxi, "Drive 4 passengers", 4, 0),
 				(GameMode.eTaxi, "Drive 6 passengers", 6, 0), (GameMode.eFreedrive, "Free drive downtown", -1, 0));
 			town.UnlockLevel = Level(taxi, 1, "Race", "Race",
-				(GameMode.eRace, "Reach the finish", -1, 0), (GameMode.eRace, "Reach the finish with 500 points", -1, 500),
-				(GameMode.eRace, "Reach the finish with 1000 points", -1, 1000), (GameMode.eFreedrive, "Free drive on the track", -1, 0));
+				(GameMode.eRace, "Reach the finish", -1, 0), (GameMode.eRace, "Reach the finish", -1, 0),
+				(GameMode.eRace, "Reach the finish", -1, 0), (GameMode.eFreedrive, "Free drive on the track", -1, 0));
 			town.UnlockLevel.DayNight = false;
 		});
 	}
