@@ -24,7 +24,7 @@ public class LocalPlayer {
 
 	private static LocalPlayer _instance;
 
-	private List<string> _purchases = new List<string>();
+	private List<string> _purchases = new List<string>();	// bought, not yet granted: in memory only
 
 	public static LocalPlayer Instance() {
 		if (_instance == null)
@@ -77,7 +77,6 @@ public class LocalPlayer {
 		GameQuality = PTSQuality.eMedium;
 		InputMode = (InputMode)0;
 		Traffic = true;
-		_purchases.Clear();
 	}
 
 	public bool IsDoubleXP() {
@@ -117,9 +116,6 @@ public class LocalPlayer {
 			InputMode input = (InputMode)Int(opt, "input");
 			bool traffic = (bool)opt["traffic"];
 			int drivecam = Int(opt, "drivecam");
-			List<string> purchases = new List<string>();
-			foreach (object id in (IList)save["purchases"])
-				purchases.Add((string)id);
 
 			LoadGame(save, d);
 
@@ -130,7 +126,6 @@ public class LocalPlayer {
 			InputMode = input;
 			Traffic = traffic;
 			DriveCam = drivecam;
-			_purchases = purchases;
 			return true;
 		} catch (Exception e) {
 			Debug.Log("LocalPlayer.Load: " + e.Message);
@@ -162,8 +157,6 @@ public class LocalPlayer {
 		opt["traffic"] = Traffic;
 		opt["drivecam"] = DriveCam;
 		save["options"] = opt;
-
-		save["purchases"] = _purchases;
 
 		PlayerPrefs.SetString(SaveKeyName, Json.Serialize(save));
 		PlayerPrefs.Save();
