@@ -92,9 +92,9 @@ public class VehicleProperties : MonoBehaviour {
 			if (data.Contains("xp"))
 				XP = SSTools.GetDictInt("xp", data);
 			if (data.Contains("level"))
-				ActiveLevel = Index(SSTools.GetDictInt("level", data), Levels.Length);
+				ActiveLevel = SSTools.GetDictInt("level", data);
 			if (data.Contains("paint"))
-				ActivePaint = Index(SSTools.GetDictInt("paint", data), Paints.Length);
+				ActivePaint = SSTools.GetDictInt("paint", data);
 			IList levels = data.Contains("levels") ? data["levels"] as IList : null;
 			for (int i = 0; levels != null && i < levels.Count && i < Levels.Length; i++) {
 				IList l = levels[i] as IList;
@@ -105,9 +105,5 @@ public class VehicleProperties : MonoBehaviour {
 			for (int i = 0; upgrades != null && i < upgrades.Count && i < Upgrades.Length; i++)
 				Upgrades[i].Active = upgrades[i] is bool && (bool)upgrades[i];
 		}
-	}
-
-	static int Index(int i, int length) {
-		return Math.Max(0, Math.Min(i, length - 1));
 	}
 }
