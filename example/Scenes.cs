@@ -96,17 +96,3 @@ public static partial class Scenes {
 		return sheet;
 	}
 }
-
-// The LevelLoader scene's script: loads the level the menu or the game picked.
-public class NextLevelLoader : MonoBehaviour {
-	void Start() {
-		Application.LoadLevel(PTSGlobals.NextLevelName);
-	}
-}
-
-// What NGUI's UICenterOnClick does on the scene's list items: a click centers the item in its scroll view.
-public class CenterOnClick : MonoBehaviour {
-	void OnClick() {
-		NGUITools.FindInParents<UICenterOnChild>(gameObject).CenterOn(transform);
-	}
-}
