@@ -4,7 +4,7 @@ using UnityEngine;
 
 // Lays its children out in cells, in the order of `sorting`.
 public class UIGrid : MonoBehaviour {
-	public enum Arrangement { Horizontal, Vertical }
+	public enum Arrangement { Horizontal }
 	public enum Sorting { None, Alphabetic, Horizontal, Vertical }
 
 	public Arrangement arrangement;

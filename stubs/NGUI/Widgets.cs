@@ -8,8 +8,6 @@ public abstract class UIRect : MonoBehaviour {
 		public int absolute;
 	}
 
-	public AnchorPoint leftAnchor = new AnchorPoint();
-	public AnchorPoint rightAnchor = new AnchorPoint();
 	public AnchorPoint bottomAnchor = new AnchorPoint();
 	public AnchorPoint topAnchor = new AnchorPoint();
 
@@ -70,7 +68,7 @@ public class UIPanel : UIRect {
 }
 
 public class UIScrollView : MonoBehaviour {
-	public enum Movement { Horizontal, Vertical, Unrestricted }
+	public enum Movement { Horizontal, Vertical }
 
 	public Movement movement;
 	public bool restrictWithinPanel = true;

@@ -52,15 +52,7 @@ namespace UnityEngine {
 		internal static void Forget() { _prefs = null; }
 
 		public static void SetString(string key, string value) { Prefs[key] = value; }
-		public static void SetInt(string key, int value) { Prefs[key] = value; }
-		public static void SetFloat(string key, float value) { Prefs[key] = value; }
 		public static string GetString(string key, string defaultValue = "") { return Prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
-		public static int GetInt(string key, int defaultValue = 0) { return Prefs.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0f) {
-			return Prefs.TryGetValue(key, out object v) ? v is float f ? f : v is int i ? i : defaultValue : defaultValue;
-		}
-		public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
-		public static void DeleteKey(string key) { Prefs.Remove(key); }
 		public static void DeleteAll() { Prefs.Clear(); Save(); }
 		public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Prefs)); }
 	}
@@ -78,7 +70,6 @@ namespace UnityEngine {
 			string file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(full) + ".*").OrderBy(f => f).FirstOrDefault() : null;
 			return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
 		}
-		public static T Load<T>(string path) where T : Object { return Load(path) as T; }
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
 	}
 
@@ -87,7 +78,6 @@ namespace UnityEngine {
 		public static void LogWarning(object message) { Host.Log("Warning: " + message); }
 		public static void LogError(object message) { Host.Log("Error: " + message); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
 	}
 
 	public static class SystemInfo {

@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine {
 	[Flags]
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSave = 52, HideAndDontSave = 61 }
+	public enum HideFlags { HideAndDontSave = 61 }
 
 	// AddComponent adds the required components first when they are missing.
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

@@ -52,8 +52,6 @@ namespace UnityEngine {
 			c.Advance();
 			return c;
 		}
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-		public void StopAllCoroutines() { Host._coroutines.ForEach(c => { if (c._owner == this) c.Stop(); }); }
 	}
 
 	public class YieldInstruction { }

@@ -26,7 +26,6 @@ namespace UnityEngine {
 		public static bool pause;
 	}
 	public class AudioSource : Behaviour {
-		public AudioClip clip;
 		public float volume = 1f, pitch = 1f;
 		public bool loop;
 		public bool isPlaying { get; private set; }
@@ -36,8 +35,8 @@ namespace UnityEngine {
 		public void Stop() { isPlaying = false; }
 	}
 
-	public enum HumanBodyBones { Hips, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot, Spine, Chest, Neck, Head }
-	public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
+	public enum HumanBodyBones { Hips, LeftFoot, RightFoot, Head }
+	public enum AvatarIKGoal { LeftHand, RightHand }
 	public struct AnimatorStateInfo {
 		internal string _name;
 		public bool IsName(string name) { return _name != null && _name == name; }
@@ -152,9 +151,6 @@ namespace UnityEngine {
 
 	public class ParticleSystem : Component {
 		public float emissionRate = 10f, startLifetime = 5f, gravityModifier;
-		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
 	}
 
 	// Walks straight towards its destination at its speed, facing the way it goes.
@@ -165,7 +161,6 @@ namespace UnityEngine {
 		public bool hasPath { get; private set; }
 		public Vector3 velocity { get; set; }
 		public Vector3 desiredVelocity { get; private set; }
-		public float remainingDistance { get { return hasPath ? Vector3.Distance(transform.position, destination) : 0f; } }
 
 		public bool SetDestination(Vector3 target) { destination = target; hasPath = true; return true; }
 		public void ResetPath() { hasPath = false; velocity = desiredVelocity = Vector3.zero; }

@@ -11,19 +11,14 @@ namespace UnityEngine {
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) {
 			this.name = name;
 			_transform = new Transform { _gameObject = this };
 			_components.Add(_transform);
 			Host.Register(this);
 		}
-		public GameObject(string name, params Type[] components) : this(name) {
-			foreach (Type t in components) AddComponent(t);
-		}
 
 		public Transform transform { get { return _transform; } }
-		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return _activeSelf; } }
 		public bool activeInHierarchy {
 			get { return _activeSelf && !_asset && !_destroyed && (_transform._parent == null || _transform._parent.gameObject.activeInHierarchy); }
@@ -33,7 +28,6 @@ namespace UnityEngine {
 			_activeSelf = value;
 			Host.SyncTree(this);
 		}
-		public bool CompareTag(string t) { return tag == t; }
 
 		internal Component Attach(Component c) {
 			c._gameObject = this;

@@ -63,16 +63,6 @@ namespace UnityEngine {
 		public static void PressKey(KeyCode key) { Input._next.Add(key); }
 		public static void SetAxis(string name, float value) { Input._axes[name] = value; }
 
-		public static void RunFrames(int n) { for (int i = 0; i < n; i++) Step(); }
-		// Game time; while Time.timeScale is 0 (paused) frames count with their unscaled time, so that it ends.
-		public static void Run(float seconds) {
-			float passed = 0f;
-			do {
-				Step();
-				passed += Time.timeScale > 0f ? Time.deltaTime : Time.unscaledDeltaTime;
-			} while (passed < seconds - 1e-4f);
-		}
-
 		public static void Step() {
 			foreach (WWW w in _requests.ToArray()) w.Wait();
 			_requests.RemoveAll(w => w.isDone);

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
 	public enum KeyCode {
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		UpArrow = 273, DownArrow, RightArrow, LeftArrow,
+		Backspace = 8, Escape = 27, Space = 32,
 	}
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Began, Moved, Ended }
 	public struct Touch {
 		public int fingerId;
 		public Vector2 position, deltaPosition;
@@ -36,7 +33,6 @@ namespace UnityEngine {
 		}
 
 		public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
-		public static bool GetKey(KeyCode key) { return _down.Contains(key); }
 		public static float GetAxis(string name) { return _axes.TryGetValue(name, out float v) ? v : 0f; }
 		public static float GetAxisRaw(string name) { return GetAxis(name); }
 		// A button is an axis the host sets: down in the frame it turned non-zero, up in the frame it turned zero.

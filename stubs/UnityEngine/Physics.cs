@@ -11,12 +11,11 @@ namespace UnityEngine {
 		public float distance;
 		public Vector3 point, normal;
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
-		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
 	}
 
 	public class Rigidbody : Component {
 		public Vector3 velocity, angularVelocity;
-		public bool isKinematic, useGravity = true;
+		public bool isKinematic;
 		public float mass = 1f;
 
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) {
@@ -53,11 +52,6 @@ namespace UnityEngine {
 	public class BoxCollider : Collider {
 		public Vector3 center, size = Vector3.one;
 		internal override Bounds LocalBox { get { return new Bounds(center, size); } }
-	}
-	public class SphereCollider : Collider {
-		public Vector3 center;
-		public float radius = 0.5f;
-		internal override Bounds LocalBox { get { return new Bounds(center, Vector3.one * (2f * radius)); } }
 	}
 	public class CapsuleCollider : Collider {
 		public Vector3 center;

@@ -14,7 +14,6 @@ namespace UnityEngine {
 		public string error { get; private set; }
 		public Dictionary<string, string> responseHeaders { get; private set; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-		public WWW(string url) : this(url, null, null) { }
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers) {
 			this.url = url;
 			_task = Fetch(postData, headers);
@@ -44,7 +43,6 @@ namespace UnityEngine {
 		}
 
 		public bool isDone { get { return _task.IsCompleted; } }
-		public byte[] bytes { get { return _bytes; } }
 		public string text { get { return Encoding.UTF8.GetString(_bytes); } }
 		public void Dispose() { }
 		// Host: waits for the answer, at most 10 s of real time.

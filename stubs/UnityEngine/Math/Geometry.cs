@@ -21,7 +21,6 @@ namespace UnityEngine {
 
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
 
-		public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
 		public Vector3 min { get => center - extents; set => SetMinMax(value, max); }
 		public Vector3 max { get => center + extents; set => SetMinMax(min, value); }
 
@@ -31,15 +30,6 @@ namespace UnityEngine {
 		}
 
 		public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-		public void Encapsulate(Bounds b) {
-			Encapsulate(b.min);
-			Encapsulate(b.max);
-		}
-
-		public bool Contains(Vector3 p) {
-			Vector3 lo = min, hi = max;
-			return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
-		}
 
 		public bool Intersects(Bounds b) {
 			Vector3 lo = min, hi = max, blo = b.min, bhi = b.max;
