@@ -277,11 +277,11 @@ public static partial class Scenes {
 		return p;
 	}
 
-	// A list item: clicking it centers it in its list (NGUI's UICenterOnClick in the scene).
+	// A list item: clicking it centers it in its list.
 	static void Item(GameObject item) {
 		item.AddComponent<UIWidget>();
 		item.AddComponent<UIButton>();
-		item.AddComponent<CenterOnClick>();
+		item.AddComponent<UICenterOnClick>();
 	}
 
 	// One radio toggle per InputMode, in the enum's order; each tells its value through a Tag.

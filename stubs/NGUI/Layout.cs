@@ -1,4 +1,4 @@
-// Stand-in for NGUI (UI asset): the layout helpers UIGrid, UICenterOnChild and UIWrapContent.
+// Stand-in for NGUI (UI asset): the layout helpers UIGrid, UICenterOnChild, UICenterOnClick and UIWrapContent.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -92,6 +92,13 @@ public class UICenterOnChild : MonoBehaviour {
 			view.MoveRelative(new Vector3(view.movement == UIScrollView.Movement.Vertical ? 0f : offset.x, view.movement == UIScrollView.Movement.Horizontal ? 0f : offset.y, 0f));
 		}
 		if (onFinished != null) onFinished();
+	}
+}
+
+// On a list item: a click centers the item in its list.
+public class UICenterOnClick : MonoBehaviour {
+	void OnClick() {
+		NGUITools.FindInParents<UICenterOnChild>(gameObject).CenterOn(transform);
 	}
 }
 
