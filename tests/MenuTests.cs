@@ -4,10 +4,10 @@ using Xunit;
 
 // M4 car selection, M5 missions and level loading, M6 options, M9 photo gallery.
 public class MenuTests {
-	// The level scene was asked for: it loaded, or (not built yet) the engine said it is not registered.
+	// The level scene was asked for and loaded.
 	static void AssertAskedFor(Play p, string level) {
 		Assert.Equal(level, PTSGlobals.NextLevelName);
-		Assert.True(Application.loadedLevelName == level || p.Log.Contains("Error: Level '" + level + "' couldn't be loaded because it is not registered"));
+		Assert.StartsWith("scene: " + level + "\n", p.Do("show"));
 	}
 
 	[Fact]
