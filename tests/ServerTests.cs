@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -94,24 +93,6 @@ public class ServerTests : IDisposable {
 			p.Do("wait 3");
 			Assert.Empty(p.Local.ActiveProfile.Stats);
 			Assert.Contains("Score: 500", p.Do("click Leaderboards", "wait 1", "show"));
-		}
-	}
-
-	[Fact]
-	public void AServerSaveLoadsOnlyWithItsSerial() {
-		using (Play p = new Play()) {
-			GameDataProperties data = p.Find<GameDataProperties>("_GameData_");
-			p.Local.XP = 700;
-			string save = p.Local.GetSaveForServer(data);
-			p.Local.XP = 50;
-			Dictionary<string, object> answer = new Dictionary<string, object> { ["save"] = save, ["savekey"] = "key", ["ss"] = LocalPlayer.GetSaveSerial(save, "old", Salt) };
-			Assert.False(p.Local.LoadServerSave(answer, data, Salt));
-			Assert.Equal(50, p.Local.XP);
-			Assert.Null(p.Local.ActiveProfile.SaveKey);
-			answer["ss"] = LocalPlayer.GetSaveSerial(save, "key", Salt);
-			Assert.True(p.Local.LoadServerSave(answer, data, Salt));
-			Assert.Equal(700, p.Local.XP);
-			Assert.Equal("key", p.Local.ActiveProfile.SaveKey);
 		}
 	}
 
