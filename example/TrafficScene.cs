@@ -2,14 +2,15 @@ using UnityEngine;
 
 // BusPro's traffic sublevel (BusGameManager.TrafficSubLevel, loaded additively when traffic is on), as its scene file would hold
 // it, on the level's roads (waypoints found by position): the traffic system with its cars, a spawn of UnityCar-driven cars, the
-// lights of the crossing on the south street, the give-way where the middle street joins the west one and the speed limits.
+// lights of the crossing on the south street and of the west street before its junction, the give-ways and the speed limits.
 public static partial class Scenes {
 	public const int TrafficLayer = 11;
 
 	static void RegisterTraffic() {
 		Host.RegisterScene("BusPro_Traffic", () => {
 			TrafficSystem ts = Add<TrafficSystem>(null, "TrafficSystem");
-			ts.VehicleLimit = 4;
+			ts.VehicleLimit = 2;
+			ts.RemoveOtherDirection = -120f;   // cars driving away ahead go beyond 120 m: past the west street's lights
 			ts.BodyColors = new[] { Paint("Red"), Paint("Blue"), Paint("White") };
 			ts.Vehicles = new GameObject[6];
 			for (int i = 0; i < ts.Vehicles.Length; i++)
@@ -25,6 +26,14 @@ public static partial class Scenes {
 			lights.Sets = new[] {
 				new TrafficSet { Lights = new[] { Light(lights.gameObject, "LightEast", 4f), Light(lights.gameObject, "LightWest", -4f) }, Waypoints = new[] { Waypoint(80f, 0f) } },
 				new TrafficSet { Lights = new TrafficLight[0], Waypoints = new TrafficWaypoint[0] } };   // the pedestrians' turn
+			// the west street's lights (the pedestrians' turn first); the waypoint before their stop line gives way to it
+			TrafficManager west = Add<TrafficManager>(null, "WestLights");
+			west.transform.position = P(0f, 100f);
+			west.CycleTime = 13f;
+			west.Sets = new[] {
+				new TrafficSet { Lights = new TrafficLight[0], Waypoints = new TrafficWaypoint[0] },
+				new TrafficSet { Lights = new[] { Light(west.gameObject, "LightNorth", 4f) }, Waypoints = new[] { Waypoint(0f, 100f) } } };
+			Waypoint(0f, 80f).AdditionalPriorities = new[] { Waypoint(0f, 100f) };
 
 			Waypoint(20f, 120f).AdditionalPriorities = new[] { Waypoint(0f, 100f), Waypoint(0f, 120f) };
 			// through a corner at 15 km/h, on the way to it 30; after it, cars head for the next waypoint itself (no turning in)

@@ -28,8 +28,8 @@ public class TrafficTests {
 			SimpleTraffic first = Cars().Single();
 			Vector3 at = first.transform.position;
 			Assert.InRange(at.z, 55f, 70f);   // the waypoint 60 m along the road ahead
-			p.Do("wait 5.5");
-			Assert.False(first.gameObject.activeSelf);   // more than 90 m ahead of the bus
+			p.Do("wait 22.5");   // on when the west street's lights turn green
+			Assert.False(first.gameObject.activeSelf);   // more than 120 m ahead of the bus
 			Assert.Contains(Cars(), c => c.transform.position.z < at.z + 10f);   // the next one
 		}
 	}
@@ -38,24 +38,20 @@ public class TrafficTests {
 	public void LightsCycleCarsStopAtStopWaypointsGiveWayAndKeepToTheVehicleLimit() {
 		using (Play p = new Play()) {
 			Enter(p);
-			TrafficLight light = p.Find<TrafficLight>("LightEast");
-			TrafficWaypoint crossing = At(80f, 0f), w80 = At(0f, 80f), w100 = At(0f, 100f);
+			TrafficLight light = p.Find<TrafficLight>("LightEast"), west = p.Find<TrafficLight>("LightNorth");
+			TrafficWaypoint crossing = At(80f, 0f), line = At(0f, 100f);
 			Assert.True(light.GreenLight.activeSelf && !light.RedLight.activeSelf && !crossing.Stop);
-			TrafficSystem ts = p.Find<TrafficSystem>("TrafficSystem");
-			ts.RemoveOtherDirection = -500f;   // cars ahead stay
-			ts.VehicleLimit = 2;
-			w100.Stop = true;
-			w80.AdditionalPriorities = new[] { w100 };
+			Assert.True(west.RedLight.activeSelf && line.Stop);   // the west street's lights: the pedestrians' turn first
 			p.Do("wait 11.5");
 			SimpleTraffic[] cars = Cars();
-			Assert.InRange(cars[0].transform.position.z, 90f, 96f);   // heading to w100
-			Assert.InRange(cars[1].transform.position.z, 70f, 80f);   // so slowed down before w80, well behind it
+			Assert.InRange(cars[0].transform.position.z, 90f, 96f);   // heading to the stop line
+			Assert.InRange(cars[1].transform.position.z, 70f, 80f);   // so slowed down before (0, 80), well behind it
 			Assert.InRange(cars[1].rigidbody.velocity.magnitude, 0.1f, 2.5f);
 			p.Do("wait 2.5");
 			Assert.InRange(cars[0].transform.position.z, 95f, 98f);   // at the stop line
 			Assert.Equal(0f, cars[0].rigidbody.velocity.magnitude);
-			w100.Stop = false;
-			p.Do("wait 3");
+			p.Do("wait 3.5");
+			Assert.True(west.GreenLight.activeSelf && !line.Stop);
 			Assert.True(cars[0].transform.position.z > 100f && cars[1].transform.position.z > 85f);
 			Assert.Equal(2, Cars().Length);   // no more than VehicleLimit
 			Assert.True(light.RedLight.activeSelf && !light.GreenLight.activeSelf && crossing.Stop);   // the pedestrians' turn
