@@ -73,72 +73,62 @@ public class ShopTests {
 		}
 	}
 
-	// The state BusGameManager.OnMissionCompleted and StartLevelLoad leave, then the LevelLoader scene loads the menu.
-	// (Set up by hand while the level scenes are being built; a real mission can replace it.)
-	static VehicleProperties EndMission(Play p, int xp, bool success) {
-		VehicleProperties v = Data.GetVehicle(p.Local.VehicleID);
-		p.Local.ActiveMission = v.GetActiveLevel().Missions[v.GetActiveLevel().ActiveMission];
-		p.Local.ActiveMission.Success = success;
-		Stats s = p.Local.ActiveProfile.AddStats();
-		s.XP = xp;
-		s.Distance = 1234;
-		s.GameCount = 1;
-		s.BusPassengers = 12;
-		s.CrashCount = 2;
-		s.PlayTime = 300;
-		p.Local.MenuMode = MenuMode.eCompleted;
-		p.Local.Save(Data);
-		PTSGlobals.NextLevelName = "menu";
-		Host.LoadScene("LevelLoader");
-		p.Do("wait 1");
-		return v;
-	}
-
+	// A race on the track won, on a save with the taxi and the track open (past the Rate sheet's 500 XP), the taxi 10 XP short
+	// of its first upgrade.
 	[Fact]
 	public void AMissionPlaysItsCountersAdvancesAddsTheXPUploadsTheSaveAndGoesToCarsByTheRateSheet() {
 		using (TestServer server = new TestServer())
 		using (Play p = new Play(server.Url)) {
-			p.Do("click Next", "wait 1", "click ChangeName", "wait 1", "type Password pw", "click Save", "wait 1");
+			p.Do("click Next", "wait 1", "click ChangeName", "wait 1", "type Password pw", "click Save", "wait 1", "click Back", "wait 1");
 			Assert.NotNull(p.Local.ActiveProfile.SaveKey);
 			p.Local.XP = 600;
-			VehicleProperties bus = EndMission(p, 300, true);
-			string done = p.Do("wait 6", "show");
+			VehicleProperties taxi = Data.GetVehicle(1);
+			taxi.XP = 90;
+			taxi.Levels[1].MaxMission = 0;
+			p.Do("click Cars", "wait 1", "click Car#2", "wait 0.5", "click Next", "wait 1", "click Level#2", "wait 0.5", "click Mission1#2", "click Next", "wait 1.5");
+			Stats s = ((BusGameManager)GameManager.Instance()).Stats;
+			string done = p.Do("axis Vertical 1", "wait 27", "show");   // flat out: a finish in time
 			Assert.Contains("sheet: Completed", done);
-			Assert.Contains("XPGained: 300\n", done);
-			Assert.Contains("Passengers: 12\nDistance: 1234\nAccidents: 2\n", done);
+			Assert.Contains("XPGained: " + s.XP + "\n", done);
+			Assert.Contains("Passengers: 0\nDistance: " + s.Distance + "\nAccidents: 0\n", done);
 			Assert.Contains("New Upgrade Unlocked!", done);
 			Assert.DoesNotContain("Bonus", done);   // no ad is ever ready
-			Assert.Equal(1, bus.GetActiveLevel().ActiveMission);
-			Assert.Equal(1, bus.GetActiveLevel().MaxMission);
+			Assert.Equal(1, taxi.GetActiveLevel().ActiveMission);
+			Assert.Equal(1, taxi.GetActiveLevel().MaxMission);
 
 			Assert.Contains("Game saved to server!", p.Do("click Next", "wait 11"));   // after the queued unlock notifications
 			Assert.Contains("sheet: Rate", p.Do("show"));
-			Assert.Equal(900, p.Local.XP);
-			Assert.Equal(300, bus.XP);
+			Assert.Equal(600 + s.XP, p.Local.XP);
+			Assert.Equal(90 + s.XP, taxi.XP);
 			Assert.Contains("sheet: Cars", p.Do("click Later", "wait 1", "show"));
 			p.Start();
 			Assert.True(p.Local.Rated);
-			Assert.Equal(900, p.Local.XP);
-			Assert.Equal(1, Data.GetVehicle(0).GetActiveLevel().MaxMission);
+			Assert.Equal(600 + s.XP, p.Local.XP);
+			Assert.Equal(1, Data.GetVehicle(1).GetActiveLevel().MaxMission);
 		}
 	}
 
+	// The town's last mission, a free drive ended by Exit, Yes (no XP), opens the track; a race there finished too late.
 	[Fact]
 	public void AFailedMissionDoesNotAdvanceAndGoesToMissionsAndTheLastMissionOpensTheNextLevel() {
 		using (Play p = new Play()) {
-			p.Do("click Next", "wait 1");
-			p.Local.XP = 2500;   // no teaser (it shows sometimes below 2000 XP)
+			p.Local.XP = 2500;   // the taxi open; no teaser (it shows sometimes below 2000 XP)
 			p.Local.Rated = true;
-			VehicleProperties bus = EndMission(p, 50, false);
-			Assert.Contains("sheet: Missions", p.Do("click Next", "wait 6", "show"));   // left before the counters end
-			Assert.Equal(0, bus.GetActiveLevel().ActiveMission);
-			Assert.Equal(2550, p.Local.XP);
-
-			bus.GetActiveLevel().ActiveMission = bus.GetActiveLevel().MaxMission = 3;
-			EndMission(p, 0, true);
-			Assert.Equal(0, bus.GetActiveLevel().UnlockLevel.MaxMission);
+			p.Do("click Next", "wait 1");
+			LevelProperties town = p.Find<LevelProperties>("Downtown"), race = town.UnlockLevel;
+			town.MaxMission = 3;
+			p.Do("click Cars", "wait 1", "click Car#2", "wait 0.5", "click Next", "wait 1", "click Mission4", "click Next", "wait 1.5", "click Exit", "click Yes", "wait 2");
+			Assert.Equal(0, race.MaxMission);
 			Assert.Contains("sheet: Welcome", p.Do("wait 6", "click Back", "wait 1", "show"));
-			Assert.Equal(2550, p.Local.XP);
+			Assert.Equal(2500, p.Local.XP);
+
+			p.Do("click Cars", "wait 1", "click Next", "wait 1", "click Level#2", "wait 0.5", "click Mission1#2", "click Next", "wait 1.5");
+			Stats s = ((BusGameManager)GameManager.Instance()).Stats;
+			p.Do("axis Vertical 1", "wait 4", "axis Vertical 0", "wait 13", "axis Vertical 1", "wait 13.5");
+			Assert.False(p.Local.ActiveMission.Success);
+			Assert.Contains("sheet: Missions", p.Do("click Next", "wait 6", "show"));   // left before the counters end
+			Assert.Equal(0, race.ActiveMission);
+			Assert.Equal(2500 + s.XP, p.Local.XP);
 		}
 	}
 }
