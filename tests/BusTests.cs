@@ -152,9 +152,13 @@ public class BusTests {
 			Assert.Contains("Dangerous situation, passengers harmed!", p.Do("axis Vertical -1", "wait 1"));
 			Assert.Equal(aboard, gm.Stats.CrashCount);
 			Assert.Equal(score - aboard, bus.Score);
-			Assert.Contains("Continue", p.Do("axis Vertical 0", "wait 2", "show"));   // the replay
+			Assert.Contains("ReplayCamera1(on) ReplayCamera2(off) Continue", p.Do("axis Vertical 0", "wait 2", "show"));   // the replay
 			Assert.False(bus.enabled);
+			Assert.Same(bus.ReplayCameras[0], Camera.main);
+			p.Do("click ReplayCamera2");
+			Assert.Same(bus.ReplayCameras[1], Camera.main);
 			p.Do("click Continue", "axis Vertical 1", "wait 1");
+			Assert.Same(gm.MainCamera, Camera.main);
 			Assert.True(bus.enabled && bus.drivetrain.velo > 1f);
 		}
 	}

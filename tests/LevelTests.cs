@@ -87,7 +87,7 @@ public class LevelTests {
 	}
 
 	[Fact]
-	public void EscapePausesNoResumesAndYesQuitsKeepingOnlyFreeDriveStats() {
+	public void EscapePausesNoResumesAndYesQuitsDroppingTheMissionsStats() {
 		using (Play p = new Play()) {
 			BusInputManager bus = Enter(p);
 			p.Do("click Photo", "wait 0.2");   // a photo counts in the game's stats
@@ -101,14 +101,7 @@ public class LevelTests {
 			Assert.NotEqual(pos, bus.transform.position);
 			p.Do("axis Vertical 0", "click Exit", "click Yes", "wait 2");
 			Assert.Contains("sheet: Welcome", p.Do("show"));
-			Assert.Empty(p.Local.ActiveProfile.Stats);
-
-			bus = Enter(p, "Mission4");
-			p.Do("axis Vertical 1", "wait 4", "axis Vertical 0", "click Exit", "click Yes", "wait 2");
-			Assert.Contains("sheet: Completed", p.Do("show"));
-			Stats s = p.Local.ActiveProfile.GetNextStats();
-			Assert.True(s.Distance > 10 && s.PlayTime >= 4);
-			Assert.Equal(1, s.GameCount);
+			Assert.Empty(p.Local.ActiveProfile.Stats);   // dropped: only a free drive keeps its stats (RaceTests)
 		}
 	}
 

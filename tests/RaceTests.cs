@@ -72,6 +72,7 @@ public class RaceTests {
 			Assert.Equal(Mathf.RoundToInt(distance), s.Distance);
 			Assert.Equal(score, s.XP);
 			Assert.True(s.PlayTime >= 5);
+			Assert.Equal(1, s.GameCount);
 			Assert.Contains("Distance: " + s.Distance, p.Do("wait 6", "show"));
 		}
 	}

@@ -61,30 +61,6 @@ public class ReplayTests {
 		}
 	}
 
-	// The bus's own replay: passengers thrown by a hard brake; in the country the loss is not doubled.
-	[Fact]
-	public void AHardBrakeWithPassengersAboardReplaysThemOnTheBusCamerasAndCostsAPointEach() {
-		using (Play p = new Play()) {
-			BusInputManager bus = LevelTests.Enter(p, "Mission1#2");
-			BusGameManager gm = (BusGameManager)GameManager.Instance();
-			p.Do("axis Vertical 1", "wait 7.2", "axis Vertical -1", "wait 2.5", "axis Vertical 0", "wait 0.5", "click Doors", "wait 1");
-			for (int i = 0; i < 20 && bus.rigidbody.isKinematic; i++)   // the doors close once all are in
-				p.Do("wait 0.5", bus.DoorsAnimator.GetBool("OpenDoors") ? "click Doors" : "");
-			int score = bus.Score;
-			Assert.Contains("Dangerous situation, passengers harmed!", p.Do("axis Vertical 1", "wait 3", "axis Vertical -1", "wait 1", "axis Vertical 0"));
-			Assert.True(gm.Stats.CrashCount > 0);
-			Assert.Equal(score - gm.Stats.CrashCount, bus.Score);
-			Assert.Contains("ReplayCamera1(on) ReplayCamera2(off) Continue", p.Do("wait 2", "show"));
-			Assert.Same(bus.ReplayCameras[0], Camera.main);
-			p.Do("slide ReplaySlider 0.5", "click ReplayCamera2");
-			Assert.Same(bus.ReplayCameras[1], Camera.main);
-			Vector3 stopped = bus.transform.position;
-			p.Do("click Continue", "axis Vertical 1", "wait 1");
-			Assert.Same(gm.MainCamera, Camera.main);
-			Assert.True((bus.transform.position - stopped).magnitude > 1f);
-		}
-	}
-
 	[Fact]
 	public void CountryMissionDoublesGainsShowsNoBannerAndHasItsOwnLowQualityFarClip() {
 		using (Play p = new Play()) {
