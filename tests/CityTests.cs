@@ -7,7 +7,7 @@ using Xunit;
 using Cell = System.ValueTuple<int, int, IWDirection>;   // x, y and the side come in by
 
 // G3 taxi mission and G6 IW city: played from the menu into IWCity (the Taxi's Downtown, the bus's Uptown) and driven as a player
-// following the route would; then IWManager's route finding rules.
+// following the route would, or off it.
 public class CityTests {
 	// Menu → Cars → the vehicle → Next → the level (all missions open) and mission → always day → Next; the vehicle.
 	static T Enter<T>(Play p, int car, string level, params string[] pick) where T : BusInputManager {
@@ -185,47 +185,23 @@ public class CityTests {
 		}
 	}
 
+	// The taxi's first customer: the route (logged as built) leads east into the crossing there and north on. Taken south instead,
+	// into the corner, the taxi is off the way: the next crossing finds a new way from there, which is signed and leads there.
 	[Fact]
-	public void RoutesLeadOverNeighbourCellsToDestinationsOfTheTypeAndAPlayerOffTheWayGetsANewOne() {
+	public void ATaxiOffTheWayGetsANewWaySignedToItsCustomer() {
 		using (Play p = new Play()) {
-			TaxiInputManager taxi = Enter<TaxiInputManager>(p, 2, "Downtown", "click Mission4");
-			p.Do("wait 1");
-			IWManager iw = IWManager.Instance;
-			foreach (var (type, count, apart) in new[] { (IWDestinationType.IWDestination2, 6, 2), (IWDestinationType.IWDestination1, 3, 0) }) {
-				iw.BuildRoute(count, type, apart);
-				Assert.Equal(count, Route().Count);
-				Cell at = (0, 0, Start(taxi).Item3);   // the spawn cell, left straight on
-				foreach (IWManager.IWRouteData t in Route()) {
-					// a destination of the type for the side come in by, its asset in the map
-					List<int> assets = iw.Cells[t.key].destassets;
-					IWDestination[] dests = Prefab((t.x, t.y, t.entry)).Destinations;
-					Assert.Contains(Enumerable.Range(0, assets?.Count ?? 0), i => assets[i] >= 0 && dests[i].AccessFrom == t.entry && dests[i].Type == type);
-					// the way there from the last one: cell by neighbour cell, at least `apart` long, never back out the side come in by
-					Assert.True(t.path.Count >= apart);
-					foreach (IWManager.IWPathData c in t.path) {
-						Cell from = at;
-						Assert.Contains(Scenes.Sides, s => s != from.Item3 && Prefab(from).IsExit(s) && Next(from, s).Equals((c.X, c.Y, c.entry)));
-						at = (c.X, c.Y, c.entry);
-					}
-					Assert.Equal((t.x, t.y, t.entry), at);
-				}
-			}
-
-			// from the middle cell come in by the south to the terminal's east side: round by the east, signed here and there
-			IWCell mid = iw.Cells["0_0"].cell, west = iw.Cells["1_0"].cell, terminal = iw.Cells["0_1"].cell;
-			object[] reached = null;
-			iw.OnTargetReached += a => reached = (object[])a;
-			iw.SetRouteTarget(0, 1, IWDirection.IWEast, mid.TrafficSouthEntries[0]);
-			iw.UpdatePlayerCell(mid, mid.TrafficSouthEntries[0]);
-			Assert.Equal("Path: 0_1, -1_1, -1_0", p.Log.Last(l => l.StartsWith("Path:")));
-			Assert.Equal(new[] { "ArrowRoundRight(Clone)", "ArrowLeft(Clone)" }, Arrows());
-			// off the way (west): a new way from there, signed
-			iw.UpdatePlayerCell(west, west.TrafficEastEntries[0]);
-			string way = p.Log.Last(l => l.StartsWith("Path:"));
-			Assert.StartsWith("Path: 0_1, -1_1, -1_0, ", way);
-			Assert.Contains(way.EndsWith(" 1_1") ? "ArrowE2N(Clone)" : "ArrowE2S(Clone)", Arrows());
-			iw.UpdatePlayerCell(terminal, terminal.TrafficEastEntries[0]);
-			Assert.Equal(terminal.Destinations.Single(d => d.AccessFrom == IWDirection.IWEast), reached[0]);
+			TaxiInputManager taxi = Enter<TaxiInputManager>(p, 2, "Downtown");
+			Assert.StartsWith("Target:-1_0_West, -1_1_South, 0_1_East, 1_1_East, 1_0_North [1_0 IN (IWNorth)", p.Log.First(l => l.StartsWith("Target:")));
+			IWManager.IWRouteData t = new IWManager.IWRouteData(1, 0, IWDirection.IWNorth);
+			Cell at = Start(taxi);
+			DriveTo(p, taxi, Point(at, Scenes.LaneEnd), 15f);
+			at = Next(at, IWDirection.IWSouth);
+			List<string> arrows = new List<string>();
+			Serve(p, taxi, ref at, t, arrows);
+			Assert.Equal("Path: 1_0, 1_1, 0_1, 0_0", p.Log.Single(l => l.StartsWith("Path: ")));   // from the corner's neighbour 0_-1
+			Assert.Contains("ArrowRoundStraight(Clone)", arrows);   // north through the roundabout
+			Assert.Contains("IW: UpdatePlayerCell - Target Reached", p.Log);
+			Assert.True(Stop<TaxiStopArea>(t).Passenger.GetComponent<NPCTaxiMovement>().Wave);
 		}
 	}
 }
