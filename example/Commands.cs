@@ -48,7 +48,7 @@ public static class Commands {
 				return () => i.Type(arg);
 			});
 			case "slide":
-				if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+				if (!Number(arg, out value))
 					return "not a number: " + arg;
 				return Act(name, "slider", go => {
 					UIProgressBar s = go.GetComponent<UIProgressBar>();
@@ -59,7 +59,7 @@ public static class Commands {
 			case "drag":
 				string[] d = arg.Split(' ');
 				float dy;
-				if (d.Length != 2 || !float.TryParse(d[0], NumberStyles.Float, CultureInfo.InvariantCulture, out value) || !float.TryParse(d[1], NumberStyles.Float, CultureInfo.InvariantCulture, out dy))
+				if (d.Length != 2 || !Number(d[0], out value) || !Number(d[1], out dy))
 					return "not two numbers: " + arg;
 				return Act(name, "scroll view", go => go.GetComponent<UIScrollView>() == null ? null : () => UICamera.Drag(go, new Vector2(value, dy)));
 			case "key":
@@ -70,22 +70,22 @@ public static class Commands {
 				Step();
 				return "";
 			case "axis":
-				if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+				if (!Number(arg, out value))
 					return "not a number: " + arg;
 				Host.SetAxis(name, value);
 				return "";
 			case "tilt":
-				if (!float.TryParse(name, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+				if (!Number(name, out value))
 					return "not a number: " + name;
 				Host.Acceleration = new Vector3(value, 0f, 0f);
 				return "";
 			case "fps":
-				if (!float.TryParse(name, NumberStyles.Float, CultureInfo.InvariantCulture, out value) || value <= 0f)
+				if (!Number(name, out value) || value <= 0f)
 					return "not a positive number: " + name;
 				Host.FrameTime = 1f / value;
 				return "";
 			case "wait":
-				if (!float.TryParse(name, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+				if (!Number(name, out value))
 					return "not a number: " + name;
 				for (int i = Math.Max(1, (int)Math.Ceiling(value / Host.FrameTime - 0.001f)); i > 0; i--)
 					Step();
@@ -93,6 +93,10 @@ public static class Commands {
 			case "quit": return "";
 			default: return "unknown command: " + cmd + " (show, click NAME, type NAME TEXT, slide NAME VALUE, drag NAME DX DY, key KEYCODE, axis NAME VALUE, tilt X, fps N, wait SECONDS, quit)";
 		}
+	}
+
+	static bool Number(string text, out float value) {
+		return float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 	}
 
 	static void Step() {
