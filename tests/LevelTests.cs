@@ -77,6 +77,40 @@ public class LevelTests {
 		}
 	}
 
+	// One finger drags the view (follow camera: orbit; driver camera: look) while the steering finger lifts; then the drag is
+	// cancelled by the device and a new finger drags the view back.
+	[Fact]
+	public void AViewDragGoesOnWhileTheSteeringFingerLiftsAndANewOneFollowsACancelledDrag() {
+		using (Play p = new Play()) {
+			Enter(p);
+			void Touches(params (int id, TouchPhase phase, float x, float dx)[] t) {
+				Host.Touches = t.Select(f => new Touch { fingerId = f.id, phase = f.phase, position = new Vector2(f.x, 360f), deltaPosition = new Vector2(f.dx, 0f) }).ToArray();
+				p.Do("wait 0");
+			}
+			void Drag(int id, float dx) {
+				for (int i = 0; i < 30; i++)
+					Touches((id, TouchPhase.Moved, 640f, i < 10 ? dx : 0f));   // 10 frames on, then held
+			}
+			try {
+				foreach (string camera in new[] { "CameraName: 1", "CameraName: 2" }) {
+					Touches();
+					Assert.Contains(camera, p.Do(camera.EndsWith("2") ? "click Camera" : "wait 0", "show"));
+					float yaw = Camera.main.transform.eulerAngles.y;
+					float Turned() { return (Camera.main.transform.eulerAngles.y - yaw + 540f) % 360f - 180f; }
+					Touches((0, TouchPhase.Began, 640f, 0f), (1, TouchPhase.Began, 100f, 0f));   // the view; the steering
+					Touches((0, TouchPhase.Moved, 640f, 0f), (1, TouchPhase.Ended, 100f, 0f));
+					Drag(0, 30f);
+					Assert.InRange(Turned(), 60f, 110f);
+					Touches((0, TouchPhase.Canceled, 640f, 0f));
+					Touches((2, TouchPhase.Began, 640f, 0f));
+					Drag(2, -30f);
+					Assert.InRange(Turned(), -15f, 15f);
+				}
+			}
+			finally { Host.Touches = new Touch[0]; }
+		}
+	}
+
 	[Fact]
 	public void EscapePausesNoResumesAndYesQuitsDroppingTheMissionsStats() {
 		using (Play p = new Play()) {

@@ -5,7 +5,7 @@ namespace UnityEngine {
 	public enum KeyCode {
 		Backspace = 8, Escape = 27, Space = 32,
 	}
-	public enum TouchPhase { Began, Moved, Ended }
+	public enum TouchPhase { Began, Moved, Ended, Canceled }
 	public struct Touch {
 		public int fingerId;
 		public Vector2 position, deltaPosition;

@@ -114,7 +114,7 @@ public class CameraFreeView : MonoBehaviour
 						m_rotH += deltaX / 3;
 						m_rotV -= deltaY / 3;
 					}
-				} else if (touch.phase == TouchPhase.Ended)
+				} else if ((touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled) && touch.fingerId == _fingerId)
 				{
 					_fingerId = -1;
 				}

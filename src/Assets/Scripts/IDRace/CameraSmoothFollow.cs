@@ -126,7 +126,7 @@ public class CameraSmoothFollow : MonoBehaviour
 							float deltaX = touch.deltaPosition.x / ((float)Screen.width / 1280.0f);
 							_mouseX += deltaX / 3;
 						}
-					} else if (touch.phase == TouchPhase.Ended)
+					} else if ((touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled) && touch.fingerId == _orbitFingerId)
 					{
 						_orbitActive = false;
 						_orbitFingerId = -1;
@@ -157,6 +157,7 @@ public class CameraSmoothFollow : MonoBehaviour
         Vector3 rayDir = wantedPosition - rayStart;
 
         hits = Physics.RaycastAll(rayStart, rayDir, rayDir.magnitude, CollisionLayers);
+        System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
         if (hits.Length > 0)
         {
 			foreach (RaycastHit hit in hits)
