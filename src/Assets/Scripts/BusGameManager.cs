@@ -520,10 +520,12 @@ public class BusGameManager : CarGameManager
 		{
 			//games controlled by script												
 			BusInputManager sh = _localVehicle.GetComponent<BusInputManager>();
-			sh.enabled = enable;
+			if (sh != null)
+				sh.enabled = enable;
 		}
 		PlayerInput[(int)_local.InputMode].Show(enable);
-		GameMenuHelper.Instance.Headlights.gameObject.SetActive(enable && Night);
+		if (GameMenuHelper.Instance.Headlights != null)
+			GameMenuHelper.Instance.Headlights.gameObject.SetActive(enable && Night);
 	}
 	
 	public void ConnectTraffic()
