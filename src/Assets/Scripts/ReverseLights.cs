@@ -24,6 +24,7 @@ public class ReverseLights : MonoBehaviour
 			if(ReverseMat)
 				ReverseMat.SetFloat("_Intensity", startValue);
 		}
+		intensityValue = startValue;
 	}
 	
 	public void Initialize(Material mat)
@@ -39,6 +40,7 @@ public class ReverseLights : MonoBehaviour
 			intensityValue = InitialIntensity;
 			ReverseMat.SetFloat("_Intensity", intensityValue);
 		}
+		startValue = intensityValue;
 	}
 
 	void FixedUpdate()
