@@ -116,7 +116,7 @@ public class CityTests {
 				int score = taxi.Score;
 				p.Do("click Doors");
 				if (i % 2 == 0) {
-					Assert.Equal(score + 8 + (int)Mathf.Lerp(3f, 0f, (6f - d) / 6f), taxi.Score);   // by the distance
+					Assert.Equal(score + 8 + (int)Mathf.Lerp(3f, 0f, d / 6f), taxi.Score);   // the nearer, the more
 					Assert.Equal(i / 2 + 1, ((BusGameManager)GameManager.Instance()).Stats.TaxiPassengers);
 				}
 				for (int w = 0; w < 20 && !customer.Safe; w++)

@@ -59,7 +59,7 @@ public class TaxiInputManager : BusInputManager {
 
                 if (magn <= 6f) {
                     float m = magn > 6f ? magn - 6f : 6f - magn;
-                    UpdateScore((int)Mathf.Lerp(3f, 0f, m/6f));
+                    UpdateScore((int)Mathf.Lerp(0f, 3f, m/6f));
                     DoorsAnimator.SetBool("OpenDoors", true);
 
                     if (_doorsCallback != null) {
@@ -430,6 +430,16 @@ public class TaxiInputManager : BusInputManager {
                     _targetNPC = null;
                     _iwPickupTaxiStop.Reset();
                 }
+            }
+        }
+        else if (ragdollhelper && ragdollhelper.Ragdolled) {
+            if (!_iw) {
+                Transform nextStop = GetNextStopPoint();
+                SpawnTaxiTarget(nextStop);
+            }
+            else {
+                _iwPickupTaxiStop.Reset();
+                _targetNPC = null;
             }
         }
     }
