@@ -79,6 +79,7 @@ public class PTSInputManager : CarController
     protected override void Start()
     {
         base.Start();
+        _prevPos = _transf.position;
         _replayGUI.SetActive(false);
     }
 
@@ -684,7 +685,7 @@ public class ParticleVeloManager : MonoBehaviour
 
     void FixedUpdate()
     {
-        float vel = (_pos - _transf.position).sqrMagnitude / Time.deltaTime;
+        float vel = (_pos - _transf.position).magnitude / Time.deltaTime;
         vel += _prevSpd;
         vel /= 2.0f;
         _prevSpd = vel;
