@@ -101,8 +101,9 @@ public class CarGameManager : GameManager
                 }
             }
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            Debug.LogError("CarGameManager.SpawnLocalVehicle: " + e.Message);
         }
     }
 
