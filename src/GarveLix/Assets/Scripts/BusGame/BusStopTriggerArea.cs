@@ -192,6 +192,8 @@ public class BusStopTriggerArea : MonoBehaviour
 	
 			npc.transform.position = start.transform.position;
 			npc.transform.rotation = start.transform.rotation;
+			npc.LastTarget = start;
+			AddPassenger(npc);
 		}
 	}
 	
@@ -217,6 +219,7 @@ public class BusStopTriggerArea : MonoBehaviour
 		foreach (NPCMovement npc in _passengers)
 		{
 			_passengerCache.Add(npc);
+			npc.gameObject.SetActive(false);
 		}
 		_passengers.Clear();
 		ResetKnockedPassengers();
