@@ -41,7 +41,7 @@ public static partial class Scenes {
 		p.AddComponent<NPCAgent>().Destinations = targets.Select((t, i) => {
 			Transform target = Add<NPCAgentTarget>(null, "PedestrianTarget").transform;
 			target.position = t;
-			target.rotation = Quaternion.LookRotation(t - targets[(i + 1) % targets.Length]);
+			target.rotation = Quaternion.LookRotation(targets[(i + 1) % targets.Length] - t);
 			return target;
 		}).ToArray();
 	}
