@@ -85,4 +85,19 @@ public class TrafficTests {
 			Assert.DoesNotContain(car, to.SimpleVehicles);
 		}
 	}
+
+	[Fact]
+	public void TheSpawnsCarKeepsToTheSpeedLimitsOfItsLaneToWhereItEnds() {
+		using (Play p = new Play()) {
+			Enter(p);
+			At(160f, 240f).Destinations = new TrafficWaypoint[0];   // the lane the spawn's car sets off on (east on the top street) ends at the corner
+			TrafficLogic car = null;
+			for (int i = 0; i < 200 && (car == null || car.transform.position.x < 155f); i++) {
+				p.Do("wait 0.25");
+				car = Object.FindObjectsOfType<TrafficLogic>().FirstOrDefault();
+			}
+			Assert.InRange(car.Speed, 13f, 16f);   // from (140, 240) on, down to the last waypoint's 15 km/h
+			Assert.DoesNotContain(p.Log, l => l.StartsWith("NullReferenceException"));
+		}
+	}
 }

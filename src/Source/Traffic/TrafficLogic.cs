@@ -391,6 +391,7 @@ public class TrafficLogic : CarController
 		}
 		else
 		{
+			_next.RemovePriorityVehicle(this);
 			_next = future;
 		}
 	}
@@ -406,7 +407,7 @@ public class TrafficLogic : CarController
 		TravelDistance += _totalDistance;
 		_totalDistance = (_next.transform.position - _transf.position).magnitude;
 
-		if(_forward.SpeedLimit < _next.SpeedLimit)
+		if(_forward != null && _forward.SpeedLimit < _next.SpeedLimit)
 		{
 			float dist = (_forward.transform.position - _transf.position).sqrMagnitude;
 			if(dist < 50f)
