@@ -64,7 +64,7 @@ public class SimpleTraffic : MonoBehaviour {
         Vector3 forward = _transf.forward;
         Vector3 chiptf = _next.Transf.position - _transf.position;
         float limitInMs = _speedLimit / 3.6f;
-        if (_desiredSpeed > _speedLimit) {
+        if (_desiredSpeed > limitInMs) {
             _desiredSpeed = Mathf.MoveTowards(_desiredSpeed, limitInMs, Time.deltaTime * 4f);
         } else {
             _desiredSpeed = Mathf.MoveTowards(_desiredSpeed, limitInMs, Time.deltaTime * 2f);
