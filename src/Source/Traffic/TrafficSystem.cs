@@ -69,7 +69,7 @@ public class TrafficSystem : MonoBehaviour
 
 	void FixedUpdate()
 	{
-		if(_nextRemove > Time.time)
+		if(_nextRemove > Time.time || !PlayerVehicle)
 		{
 			return;
 		}
