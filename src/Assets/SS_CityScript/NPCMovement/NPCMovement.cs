@@ -234,6 +234,16 @@ public class NPCMovement : MonoBehaviour
 			_startTimer.Cancel();
 			_startTimer = null;
 		}
+		if(_lockTimer)
+		{
+			_lockTimer.Cancel();
+			_lockTimer = null;
+		}
+		if(_waveTimer)
+		{
+			_waveTimer.Cancel();
+			_waveTimer = null;
+		}
 	}
 	
 	protected virtual void Update()
@@ -304,7 +314,8 @@ public class NPCMovement : MonoBehaviour
 					if(!_lockTimer)
 					{
 						_lockTimer = vp_Timer.In(0.25f, ()=>{
-							_transf.position = _target.transform.position;
+							if(_target != null)
+								_transf.position = _target.transform.position;
 							_lockTimer = null;
 						});
 					}
