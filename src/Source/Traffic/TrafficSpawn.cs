@@ -33,6 +33,7 @@ public class TrafficSpawn : MonoBehaviour
 				TrafficLogic tl = go.GetComponent<TrafficLogic>();
 				if(tl == null)
 				{
+					_vehicleLifeTime.Remove(go);
 					DestroyObject(go);
 				}
 				else
