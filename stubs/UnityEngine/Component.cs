@@ -52,6 +52,7 @@ namespace UnityEngine {
 			c.Advance();
 			return c;
 		}
+		public void StopAllCoroutines() { Host.StopCoroutines(this); }
 	}
 
 	public class YieldInstruction { }

@@ -161,7 +161,7 @@ namespace UnityEngine {
 			Sync(go);
 			foreach (Transform t in go.transform._children.ToArray()) SyncTree(t.gameObject);
 		}
-		static void StopCoroutines(MonoBehaviour mb) { foreach (Coroutine c in _coroutines) if (c._owner == (object)mb) c.Stop(); }
+		internal static void StopCoroutines(MonoBehaviour mb) { foreach (Coroutine c in _coroutines) if (c._owner == (object)mb) c.Stop(); }
 
 		static void StartPhase() {
 			for (bool any = true; any;) {

@@ -90,6 +90,7 @@ public class TrafficManager : MonoBehaviour
 	void OnEnable()
 	{
 		SetActiveSet();
+		StopAllCoroutines();
 		StartCoroutine(TrafficCycle());
 	}
 }
