@@ -162,6 +162,14 @@ public class CityTests {
 			DriveTo(p, taxi, taxi.transform.position + taxi.transform.forward * 150f, 15f);   // on, out of the city
 			Assert.False(placed(behind));
 			Assert.Contains(Host.SceneObjects, g => g.name == "_cached_" && !g.activeSelf);
+			Vector3 o = Scenes.Out(IWManager.GetOppositeDirection(at.Item3));
+			for (int k = 0; k < 3; k++, o = -o) {   // back through the middle cell, placed again each time with its two walkers, and out the other side
+				Assert.False(placed((0, 0, 0)));
+				p.Do("axis Horizontal 1", "axis Vertical 1", "wait 6");
+				DriveTo(p, taxi, o * 40f, 15f);
+				Assert.Equal(2, p.Do("show").Split('\n').Count(l => l.StartsWith("Walker")));
+				DriveTo(p, taxi, -o * 240f, 15f);
+			}
 		}
 	}
 

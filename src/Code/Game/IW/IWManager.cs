@@ -693,7 +693,7 @@ public class IWManager : MonoBehaviour
 			foreach (IWNPCTarget t in cell.NPCTargets)
 			{
 				t.Transf.parent = null;
-				_npcTargetCache.Add (t);
+				ReleaseNPCTarget (t);
 			}
 			cell.NPCTargets.Clear();
 			cell.Pedestrians = false;
