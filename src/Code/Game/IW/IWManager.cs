@@ -802,7 +802,9 @@ public class IWManager : MonoBehaviour
 		}
 		_routeVisited.Add(ird.RouteKey, ird);
 
-		while (cellToFind > 0)
+		// steps since the last destination found: a walk past every cell entry four times over finds none
+		int steps = 0;
+		while (cellToFind > 0 && steps++ < _cells.Count * 16)
 		{
 			IWCellData cd = ird.celldata;
 			GameObject p = _prefabs [cd.prefabid];
@@ -812,7 +814,7 @@ public class IWManager : MonoBehaviour
 			{
 				for (int i = 0; i < cd.destassets.Count; i++) 
 				{
-					if (cd.destassets[i] < 0)
+					if (cd.destassets[i] < 0 || c.Destinations.Length <= i)
 						continue;
 					IWDestination d = c.Destinations[i];
 					if (d.AccessFrom == ird.entry && d.Type == type) 
@@ -826,6 +828,7 @@ public class IWManager : MonoBehaviour
 						foundRoutes.Add(new IWRouteData(ird.x, ird.y, ird.entry) { celldata = ird.celldata, destination = true, type = ird.type, path = ird.path });
 
 						minDestDistance = origdist;
+						steps = 0;
 
 						break;
 					}
