@@ -739,7 +739,7 @@ public class IWManager : MonoBehaviour
 
 		_pathPool.Clear();
 		_pathVisited.Clear();
-		_pathVisited.Add(c.GetKey(), true);
+		_pathVisited.Add(c.GetKey()+"_"+GetCellEntryFromWaypoint(source, c).ToString(), true);
 		PreparePathPool(source, c);
 		List<IWPathData> path = FindPathToTarget ();
 		if (path != null) 
@@ -1201,7 +1201,7 @@ public class IWManager : MonoBehaviour
 		{
 			_routeTarget.pathidx = 0;
 			_routeTarget.path.Clear();
-			_pathVisited.Add(c.GetKey (), true);
+			_pathVisited.Add(c.GetKey ()+"_"+GetCellEntryFromWaypoint(wp, c).ToString(), true);
 			List<IWPathData> path = FindPathToTarget ();
 			if (path != null)
 			{
