@@ -861,7 +861,11 @@ public IWAssetData(IWAssetData a) {
 		prefabid = a.prefabid;
 		pos0 = a.pos0;
 		pos1 = a.pos1;
+		pos2 = a.pos2;
 		rot = a.rot;
+		rot1 = a.rot1;
+		rot2 = a.rot2;
+		custom = a.custom;
 	}
 public IList Data { get {
 			List<object> res = new List<object>();
