@@ -185,7 +185,7 @@ public class IWGameManager : BusGameManager
 			MissionProperties mission = _local.ActiveMission;
 			if(mission.Mode == GameMode.eRace && RaceNumber == cp.RaceNumber)
 			{
-				if (_raceOrder == 0 && _spawnPoint == null)
+				if (_raceOrder == 0 && cp.Order == 0 && _spawnPoint == null)
 				{
 					GameObject go = new GameObject("spawn");
 					go.hideFlags = HideFlags.HideAndDontSave;
