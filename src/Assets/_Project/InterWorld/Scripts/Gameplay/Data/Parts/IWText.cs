@@ -86,7 +86,7 @@ public class IWText : IWAsset
         this._update = false;
 
         if(this._mat == null)
-            this._mat = new Material(this.BaseMaterial);
+            this._mat = new Material(this.BaseMaterial) { mainTexture = null };
 
         textm.RenderText(this.Text, this.FontSize, this.BackColor, this._mat, this.renderer);
     }
