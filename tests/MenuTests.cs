@@ -146,15 +146,23 @@ public class MenuTests {
 		}
 	}
 
-	// The mission completed sheet's counters: one with nothing to count (no crashes) ends instead of ticking forever.
+	// The mission completed sheet's counters: one with nothing to count (no crashes) ends instead of ticking forever;
+	// the XP counter counts on past the taxi's unlock at 500 XP as the (bus) upgrade counter does.
 	[Fact]
 	public void ACounterWithNothingToCountStops() {
 		using (Play p = new Play()) {
-			p.Local.ActiveProfile.AddStats().Distance = 3;
+			Stats stats = p.Local.ActiveProfile.AddStats();
+			stats.Distance = 3;
+			stats.XP = 45;
+			p.Local.XP = 480;
 			p.Local.MenuMode = MenuMode.eCompleted;
 			p.Local.ActiveMission = p.Find<MissionProperties>("Mission1");
 			Host.LoadScene("menu");
-			p.Do("wait 3");
+			string counting = p.Do("wait 2.5", "show");
+			Assert.Contains("Taxi Unlocked!", counting);
+			Assert.Matches("XPGained: (\\d+)\nUpgradeXP: \\1\n", counting);
+			p.Do("wait 2.5");
+			Assert.Equal("45", p.Find<UILabel>("XPGained").text);
 			Assert.Equal("3", p.Find<UILabel>("Distance").text);
 			Assert.False(p.Find<TweenScale>("Accidents").enabled);
 		}

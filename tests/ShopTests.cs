@@ -67,7 +67,7 @@ public class ShopTests {
 		}
 	}
 
-	// A race on the track won, on a save with the taxi and the track open (past the Rate sheet's 500 XP), the taxi 10 XP short
+	// A race on the track won, on a save with the taxi and the track open (past the Rate sheet's 500 XP), the taxi 9 XP short
 	// of its first upgrade.
 	[Fact]
 	public void AMissionPlaysItsCountersAdvancesAddsTheXPUploadsTheSaveAndGoesToCarsByTheRateSheet() {
@@ -77,15 +77,17 @@ public class ShopTests {
 			Assert.NotNull(p.Local.ActiveProfile.SaveKey);
 			p.Local.XP = 600;
 			VehicleProperties taxi = Data.GetVehicle(1);
-			taxi.XP = 90;
+			taxi.XP = 91;
 			taxi.Levels[1].MaxMission = 0;
 			p.Do("click Cars", "wait 1", "click Car#2", "wait 0.5", "click Next", "wait 1", "click Level#2", "wait 0.5", "click Mission1#2", "click Next", "wait 1.5");
 			Stats s = ((BusGameManager)GameManager.Instance()).Stats;
-			string done = p.Do("axis Vertical 1", "wait 27", "show");   // flat out: a finish in time
+			string counting = p.Do("axis Vertical 1", "wait 22", "show");   // flat out: a finish in time
+			Assert.Contains("New Upgrade Unlocked!", counting);
+			Assert.Matches("XPGained: (\\d+)\nUpgradeXP: \\1\n", counting);   // past the upgrade both count the same gain
+			string done = p.Do("wait 5", "show");
 			Assert.Contains("sheet: Completed", done);
-			Assert.Contains("XPGained: " + s.XP + "\n", done);
+			Assert.Contains("XPGained: " + s.XP + "\nUpgradeXP: " + s.XP + "\n", done);
 			Assert.Contains("Passengers: 0\nDistance: " + s.Distance + "\nAccidents: 0\n", done);
-			Assert.Contains("New Upgrade Unlocked!", done);
 			Assert.DoesNotContain("Bonus", done);   // no ad is ever ready
 			Assert.Equal(1, taxi.GetActiveLevel().ActiveMission);
 			Assert.Equal(1, taxi.GetActiveLevel().MaxMission);
@@ -93,7 +95,7 @@ public class ShopTests {
 			Assert.Contains("Game saved to server!", p.Do("click Next", "wait 11"));   // after the queued unlock notifications
 			Assert.Contains("sheet: Rate", p.Do("show"));
 			Assert.Equal(600 + s.XP, p.Local.XP);
-			Assert.Equal(90 + s.XP, taxi.XP);
+			Assert.Equal(91 + s.XP, taxi.XP);
 			Assert.Contains("sheet: Cars", p.Do("click Later", "wait 1", "show"));
 			p.Start();
 			Assert.True(p.Local.Rated);

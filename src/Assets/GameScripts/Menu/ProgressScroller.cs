@@ -57,7 +57,7 @@ public class ProgressScroller : MonoBehaviour {
 		if (_current + XPBegin > XPEnd) {
 			_current = XPEnd - XPBegin;
 		}
-		ActiveValue.text = (ShowSign ? (_current >= 0 ? "+" : "-") : string.Empty) + _current.ToString();
+		ActiveValue.text = (ShowSign && _current + XPBegin >= 0 ? "+" : string.Empty) + (_current + XPBegin).ToString();
 		UpdateProgress();
 			
 		_tws.ResetToBeginning();

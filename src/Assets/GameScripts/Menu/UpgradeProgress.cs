@@ -82,8 +82,8 @@ public class UpgradeProgress : ProgressScroller {
 				Unlock.Play(_upgrade.paint != null ? _upgrade.paint.SpriteName : _upgrade.upgrade.SpriteName);
 
 				ProgressBegin = ProgressBegin + _current - ProgressEnd;
-				XPBegin = _current;
-				_current = ProgressBegin;
+				XPBegin += _current;
+				_current = 0;
 
 				var oldval = _upgrade;
 				

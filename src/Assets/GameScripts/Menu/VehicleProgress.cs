@@ -50,9 +50,9 @@ public class VehicleProgress : ProgressScroller {
 				Unlock.Play(_vp.SpriteName);
 				
 				ProgressBegin = ProgressBegin + _current - ProgressEnd;
-				int xp = _local.XP + _current;
-				XPBegin = _current;
-				_current = ProgressBegin;
+				int xp = _local.XP + XPBegin + _current;
+				XPBegin += _current;
+				_current = 0;
 
 				var oldval = _vp;
 				
