@@ -50,10 +50,10 @@ public class APIManager : MonoBehaviour {
 			byte[] bytes = Encoding.UTF8.GetBytes(Json.Serialize(request));
 			if (post) {
 				postbytes = bytes;
-				url += "?serial=" + serial;
+				url += "?serial=" + Uri.EscapeDataString(serial);
 			}
 			else {
-				url += "?data=" + SSTools.GetBase64(bytes) + "&serial=" + serial;
+				url += "?data=" + Uri.EscapeDataString(SSTools.GetBase64(bytes)) + "&serial=" + Uri.EscapeDataString(serial);
 			}
 		}
 		
@@ -68,6 +68,7 @@ public class APIManager : MonoBehaviour {
 			errDict.Add("status", "HTTP Error");
 			errDict.Add("error", w.error);
 			errDict.Add("errorLong", "ERROR: URL=" + url);
+			w.Dispose();
 			callback(new APIResponse(errDict, context, callback));
 			yield break;
 		}
@@ -75,10 +76,14 @@ public class APIManager : MonoBehaviour {
 		if (w.responseHeaders.ContainsKey("ETag")) {
 			_ETag = w.responseHeaders["ETag"];
 		}
+		w.Dispose();
 		
 		if (result != null && result.Length > 0) {
 			APIResponse apir = new APIResponse(Json.Deserialize(result) as IDictionary, context, callback);
 			callback(apir);
+		}
+		else {
+			callback(new APIResponse(new Dictionary<string, string>(), context, callback));
 		}
     }
 
