@@ -19,6 +19,7 @@ public class MissionProperties : MonoBehaviour {
 	
 	public void CopyFrom(MissionProperties m) {
 		Description = m.Description;
+		Mode = m.Mode;
 		ReachFinish = m.ReachFinish;
 		MinimumScore = m.MinimumScore;
 		SpawnPoint = m.SpawnPoint;
