@@ -157,6 +157,7 @@ public class PhotosSheet : MenuSheet
     File.Delete(_files[tag.IntValue]);
     _files.RemoveAt(tag.IntValue);
 
+    _loadQueue.Clear();
     Wrap.RedrawAll();
     _loadTime = Time.time + 0.1f;
   }

@@ -182,11 +182,12 @@ namespace UnityEngine {
 	public class Terrain : Behaviour { }
 
 	// Android's Java bridge: calls do nothing and answer default values (an empty Java object where one is asked for, so that call chains go on).
-	public class AndroidJavaObject {
+	public class AndroidJavaObject : IDisposable {
 		static T Answer<T>() { return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject() : default(T); }
 		public T Call<T>(string methodName, params object[] args) { return Answer<T>(); }
 		public T Get<T>(string fieldName) { return Answer<T>(); }
 		public T GetStatic<T>(string fieldName) { return Answer<T>(); }
+		public void Dispose() { }
 	}
 	public class AndroidJavaClass : AndroidJavaObject {
 		public AndroidJavaClass(string className) { }

@@ -27,10 +27,10 @@ public class SSNotification : MonoBehaviour {
 
 		if(Placement == ENotificationPlacement.Top){
 			
-			float newY = _panel.localCorners[3].y - _label.localSize.y / 2;
+			float newY = _panel.localCorners[1].y + _label.localSize.y / 2;
 			_transf.localPosition = new Vector3(_transf.localPosition.x, newY, _transf.localPosition.z);			
 		} else {
-			float newY = _panel.localCorners[1].y + _label.localSize.y / 2;
+			float newY = _panel.localCorners[3].y - _label.localSize.y / 2;
 			_transf.localPosition = new Vector3(_transf.localPosition.x, newY, _transf.localPosition.z);			
 		}
 

@@ -24,6 +24,7 @@ public class StaticInterop {
 
     public static void ClearBannerAds() {
         _onBannerAdReady = null;
+        _onBannerAdClosed = null;
     }
 
     public static void CallShowMainAd() {
@@ -53,6 +54,7 @@ public class StaticInterop {
             UnityOnMainAdReady();
         }
         else {
+            CallDestroyMainAd();
             // Create an interstitial.
             _mainAd = new InterstitialAd("YOUR_INTERSTITIAL_AD_UNIT_ID");
 
@@ -93,6 +95,7 @@ public class StaticInterop {
         for (int i = 0; i < count; i++) {
             AndroidJavaObject pkgInfo = pkgList.Call<AndroidJavaObject>("get", i);
             string packageName = pkgInfo.Get<string>("packageName");
+            pkgInfo.Dispose();
 
             if (packageName.CompareTo("com.facebook.katana") == 0) {
                 Application.OpenURL("fb://page/YOUR_FACEBOOK_PAGE_ID");
