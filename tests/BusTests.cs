@@ -149,8 +149,21 @@ public class BusTests {
 			Transform area = stop.BusStopTrigger.transform;
 			Assert.Contains("You are too far!", Stop(p, bus, stop, speed: 3f));   // just into the area
 			Assert.Equal(0, gm.Stats.BusPassengers);
-			p.Do("click Doors");
-			Stop(p, bus, stop, () => (bus.transform.position - area.position).magnitude < 8f, 3f);
+			p.Do("click Doors", "axis Vertical 1");   // on, out of the area past the stop, and stopped: the stop stays the bus's
+			while (Vector3.Dot(bus.transform.position - area.position, bus.transform.forward) < 12f)
+				p.Do("wait 0.1");
+			p.Do("axis Vertical -1");
+			while (bus.drivetrain.velo > 0.25f)
+				p.Do("wait 0.1");
+			Assert.Contains("You are too far!", p.Do("axis Vertical 0", "click Doors", "wait 1"));
+			p.Do("click Doors", "axis Vertical -1", "wait 0.5");   // backed up to it
+			while ((bus.transform.position - area.position).magnitude > 11f)
+				p.Do("wait 0.1");
+			p.Do("axis Vertical 1");
+			while (bus.drivetrain.velo < -1f)
+				p.Do("wait 0.1");
+			p.Do("axis Vertical 0", "wait 2");
+			Assert.Contains("passengers enter", p.Do("click Doors", "wait 1"));
 			Leave(p, bus);
 			int aboard = Aboard(bus).Length, score = bus.Score;
 			Assert.True(aboard > 0 && gm.Stats.BusPassengers == aboard);

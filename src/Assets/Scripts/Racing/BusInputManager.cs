@@ -101,10 +101,6 @@ public class BusInputManager : PTSInputManager
                 return;
             }
 
-            if (value == null) {
-                _busstop = null;
-            }
-
             if (value != null && _busRouteData != null && _busRouteData.BusStopTrigger == value) {
                 if (_prevBusStop == value) {
                     return;
