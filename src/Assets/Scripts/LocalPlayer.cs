@@ -75,7 +75,7 @@ public class LocalPlayer {
 		MusicVolume = 1f;
 		SoundFxVolume = 1f;
 		GameQuality = PTSQuality.eMedium;
-		InputMode = (InputMode)0;
+		InputMode = InputMode.eAxis;
 		Traffic = true;
 	}
 

@@ -47,7 +47,7 @@ public class WelcomSheet : MenuSheet {
 		else {
 			TapjoyUnity.Tapjoy.GetCurrencyBalance();
 		}
-		Special1.SetActive((PTSGlobals.Special & 1) > 0);
+		Special1.SetActive((PTSGlobals.Special & SpecialEvents.HalloweenEvent) > 0);
 		Special2.SetActive((PTSGlobals.Special & 2) > 0);
 	}
 
@@ -149,7 +149,7 @@ public class WelcomSheet : MenuSheet {
 			if (r.Dict.Contains("special")) {
 				PTSGlobals.Special = SSTools.GetDictInt("special", r.Dict);
 				if (!_sheetVisible) {
-					Special1.SetActive((PTSGlobals.Special & 1) > 0);
+					Special1.SetActive((PTSGlobals.Special & SpecialEvents.HalloweenEvent) > 0);
 					Special2.SetActive((PTSGlobals.Special & 2) > 0);
 				}
 				if ((PTSGlobals.Special & 4) > 0) {

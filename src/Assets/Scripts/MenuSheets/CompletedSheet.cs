@@ -67,7 +67,7 @@ public class CompletedSheet : MenuSheet
             BonusButton.SetActive(false);
         }
 
-        if ((_local.AdConf & 2) != 0) {
+        if ((_local.AdConf & LocalPlayer.AdConfiguration.eAdConfChartBoost) != 0) {
             if (!UnityEngine.Advertisements.Advertisement.IsReady("defaultZone") && !_local.MainAdReady && _local.IsAds()) {
                 _local.LoadMainAd();
             }
@@ -144,7 +144,7 @@ public class CompletedSheet : MenuSheet
             Rate.PrevSheet = nextSheet;
             _manager.ActivateSheet(Rate);
         }
-        else if ((_local.AdConf & 2) != 0 && _local.IsAds() && UnityEngine.Advertisements.Advertisement.IsReady("defaultZone")) {
+        else if ((_local.AdConf & LocalPlayer.AdConfiguration.eAdConfChartBoost) != 0 && _local.IsAds() && UnityEngine.Advertisements.Advertisement.IsReady("defaultZone")) {
             UnityEngine.Advertisements.Advertisement.Show("defaultZone", null);
             if (nextSheet)
                 _manager.ActivateSheet(nextSheet);
