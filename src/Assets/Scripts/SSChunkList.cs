@@ -39,7 +39,7 @@ public class SSChunkList<T>
     {
         set
         {
-            int chunkIndex = i / (int)_chunkSize;
+            int chunkIndex = i / _chunkSize;
             int index = i % _chunkSize;
 
             if (_data.ContainsKey(chunkIndex))
@@ -92,7 +92,7 @@ public class SSChunkList<T>
                     for (int j = 0; j < _chunkSize; j++)
                         lruChunk._chunk[j] = default(T);
 
-                    lruChunk._chunk[(int)index] = value;
+                    lruChunk._chunk[index] = value;
 
                     _data.Add(chunkIndex, lruChunk);
                 }
@@ -103,14 +103,14 @@ public class SSChunkList<T>
             if (i < 0)
                 return default(T);
 
-            int chunkIndex = i / (int)_chunkSize;
+            int chunkIndex = i / _chunkSize;
             int index = i % _chunkSize;
 
             if (_data.ContainsKey(chunkIndex))
             {
                 var chunk = _data[chunkIndex];
                 chunk._timestamp = DateTime.Now;
-                return chunk._chunk[(int)index];
+                return chunk._chunk[index];
             }
 
             return default(T);

@@ -3,8 +3,8 @@ public class LeaderboardDistance : Leaderboard
 	protected override string FormatValue(object value)
 	{
 		long distance = (long)value;
-		long km = (long)distance / 1000;
-		long meter = (long)distance % 1000;
+		long km = distance / 1000;
+		long meter = distance % 1000;
 		return km.ToString() + "km " + meter.ToString() + "m";
 	}
 }
