@@ -33,7 +33,7 @@ public class UpgradeProgress : ProgressScroller {
 	
 	public bool Unlocked { get { return _unlock; } }
 	
-	private List<UpgradeUnlockData> _lst = new List<UpgradeUnlockData>();
+	private List<UpgradeUnlockData> _unlockables = new List<UpgradeUnlockData>();
 	
 	public void StartProgress (GameDataProperties data, LocalPlayer local, MenuSheetManager manager, VehicleProperties vp) {
 
@@ -50,18 +50,18 @@ public class UpgradeProgress : ProgressScroller {
 		_unlockXP = _vp.XP;
 		
 		foreach (PaintProperties pp in _vp.Paints) {
-			_lst.Add(new UpgradeUnlockData(pp, null, pp.UnlockCost));
+			_unlockables.Add(new UpgradeUnlockData(pp, null, pp.UnlockCost));
 		}
 		foreach (UpgradeProperties up in _vp.Upgrades) {
-			_lst.Add(new UpgradeUnlockData(null, up, up.UnlockCost));
+			_unlockables.Add(new UpgradeUnlockData(null, up, up.UnlockCost));
 		}
-		_lst.Sort((x, y) => x.unlockvalue - y.unlockvalue);
+		_unlockables.Sort((x, y) => x.unlockvalue - y.unlockvalue);
 
-		for (int i = 0; i < _lst.Count; ++i) {
-			UpgradeUnlockData d = _lst[i];
+		for (int i = 0; i < _unlockables.Count; ++i) {
+			UpgradeUnlockData d = _unlockables[i];
 			if (d.unlockvalue > _unlockXP) {
-				ProgressBegin = _unlockXP - ((i > 0) ? _lst[i-1].unlockvalue : 0);
-				ProgressEnd = d.unlockvalue - ((i > 0) ? _lst[i-1].unlockvalue : 0);
+				ProgressBegin = _unlockXP - ((i > 0) ? _unlockables[i-1].unlockvalue : 0);
+				ProgressEnd = d.unlockvalue - ((i > 0) ? _unlockables[i-1].unlockvalue : 0);
 				_upgrade = d;
 				break;
 			}
@@ -89,7 +89,7 @@ public class UpgradeProgress : ProgressScroller {
 				
 				_upgrade = null;
 				ProgressEnd = 1;
-				foreach (var ud in _lst) {
+				foreach (var ud in _unlockables) {
 					if (ud.unlockvalue > _unlockXP) {
 						_upgrade  = ud;
 						ProgressEnd = ud.unlockvalue - oldval.unlockvalue;;

@@ -98,18 +98,18 @@ public class Leaderboard : MonoBehaviour
 
 		realIndex += _rowBase;
 
-		System.Collections.IList one = _chunk[realIndex];
-		if (one != null)
+		System.Collections.IList row = _chunk[realIndex];
+		if (row != null)
 		{
-			if (_profile != null && _profile.ID > 0 && _profile.Name == one[0].ToString())
+			if (_profile != null && _profile.ID > 0 && _profile.Name == row[0].ToString())
 			{
-				lhs.text = "[ffff00]" + (realIndex + 1).ToString() + ". " + one[0].ToString() + "[-]";
-				rhs.text = FormatValue(one[1]);
+				lhs.text = "[ffff00]" + (realIndex + 1).ToString() + ". " + row[0].ToString() + "[-]";
+				rhs.text = FormatValue(row[1]);
 			}
 			else
 			{
-				lhs.text = (realIndex + 1).ToString() + ". " + one[0].ToString();
-				rhs.text = FormatValue(one[1]);
+				lhs.text = (realIndex + 1).ToString() + ". " + row[0].ToString();
+				rhs.text = FormatValue(row[1]);
 			}
 		}
 		else
@@ -216,18 +216,18 @@ public class Leaderboard : MonoBehaviour
 		{
 			System.Collections.IList list = r.Data as System.Collections.IList;
 			int bottom = SSTools.GetDictInt("offset", r.Dict);
-			int mei = -1;
+			int myRow = -1;
 			int index = 0;
 
 			foreach (object item in list)
 			{
 				System.Collections.IList progress = item as System.Collections.IList;
 
-				if (mei < 0 && progress[0].ToString() == LocalPlayer.Instance().ActiveProfile.Name)
+				if (myRow < 0 && progress[0].ToString() == LocalPlayer.Instance().ActiveProfile.Name)
 				{
-					mei = bottom + index;
-					_rowHigh = mei + MAXROWS/2;
-					_rowLow = mei - MAXROWS/2;
+					myRow = bottom + index;
+					_rowHigh = myRow + MAXROWS/2;
+					_rowLow = myRow - MAXROWS/2;
 					if (_rowLow < 0)
 					{
 						_rowLow = 0;
@@ -241,7 +241,7 @@ public class Leaderboard : MonoBehaviour
 
 			Wrap.minIndex = _chunk.GetMinIndex(bottom) - _rowBase;
 			Wrap.maxIndex = _chunk.GetMaxIndex(bottom) - _rowBase;
-			Wrap.ScrollToIndex(mei - _rowBase);
+			Wrap.ScrollToIndex(myRow - _rowBase);
 			Wrap.RefreshData();
 		}
 

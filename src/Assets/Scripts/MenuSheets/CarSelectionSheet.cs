@@ -281,8 +281,8 @@ public class CarSelectionSheet : MenuSheet
     }
 
     void OnMove(UIPanel panel) {
-        Vector3[] cr = _panel.worldCorners;
-        Vector3 center = Vector3.Lerp(cr[0], cr[2], 0.5f);
+        Vector3[] corners = _panel.worldCorners;
+        Vector3 center = Vector3.Lerp(corners[0], corners[2], 0.5f);
 
         float distance = _vehicles[1].position.x - _vehicles[0].position.x;
         distance /= 2;
@@ -291,9 +291,9 @@ public class CarSelectionSheet : MenuSheet
         float closestd = float.MaxValue;
         for (int i = 0; i < _vehicles.Count; ++i) {
             Transform vehicle = _vehicles[i];
-            float pd = (center - vehicle.position).sqrMagnitude;
-            if (closestd > pd) {
-                closestd = pd;
+            float sqrDist = (center - vehicle.position).sqrMagnitude;
+            if (closestd > sqrDist) {
+                closestd = sqrDist;
                 closest = i;
             }
         }

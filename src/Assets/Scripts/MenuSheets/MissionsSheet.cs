@@ -46,7 +46,7 @@ public class MissionsSheet : MenuSheet
 
     VehicleProperties v = _data.GetVehicle( _local.VehicleID );
     foreach ( LevelProperties l in v.Levels ) {
-      GameObject go = NGUITools.AddChild( grid.gameObject, LevelItemPrefab );
+      NGUITools.AddChild( grid.gameObject, LevelItemPrefab );
     }
 
     GameMode mode = v.Levels[0].Missions[0].Mode;
@@ -131,11 +131,11 @@ public class MissionsSheet : MenuSheet
 
 		for(int i = 0; i < _levels.Count; i++) {
 
-			Transform y= _levels[i];		
-			float test= (center-y.position).sqrMagnitude;
+			Transform levelItem= _levels[i];		
+			float sqrDist= (center-levelItem.position).sqrMagnitude;
 
-			if(d > test) {
-			 	d= test;
+			if(d > sqrDist) {
+			 	d= sqrDist;
 				closest= i;
 			}
 		}
@@ -162,8 +162,8 @@ public class MissionsSheet : MenuSheet
 	void OnCenterLevel()
 	{
 		for(int i = 0; i < _levels.Count; i++) {
-			Transform y= _levels[i];
-			if(y.gameObject == CoC.centeredObject) {	
+			Transform levelItem= _levels[i];
+			if(levelItem.gameObject == CoC.centeredObject) {	
 				LevelProperties level= _vehicle.Levels[i];
 				if(level.MaxMission >= 0 && !level.Locked) {
 					if(_vehicle.ActiveLevel != i)
@@ -269,19 +269,19 @@ public class MissionsSheet : MenuSheet
 
   public void OnDayNightButton() 
   {
-    LevelProperties us = _vehicle.GetActiveLevel();
-    if ( us.ActiveMission > us.MaxMission) {
+    LevelProperties level = _vehicle.GetActiveLevel();
+    if ( level.ActiveMission > level.MaxMission) {
       return ;
     }
 
-    if ( us.DayTime == 2 ) {
-      us.DayTime = 0;
+    if ( level.DayTime == 2 ) {
+      level.DayTime = 0;
     }
     else {
-      us.DayTime += 1;
+      level.DayTime += 1;
     }
 
-    switch( us.DayTime ) {
+    switch( level.DayTime ) {
         case 0:
         _manager.Notification.Add( "Automatic Day / Night" , false );
         break;
@@ -292,6 +292,6 @@ public class MissionsSheet : MenuSheet
         _manager.Notification.Add( "Always Night", false );
         break;
     }
-    SetDayNightIcon( us );
+    SetDayNightIcon( level );
   }
 }
