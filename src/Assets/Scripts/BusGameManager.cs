@@ -360,7 +360,7 @@ public class BusGameManager : CarGameManager
 						_local.GameQuality = PTSQuality.eLow;
 						MainCamera.farClipPlane = GetLowQualityCameraFarClip();
 						EffectMaterial.shader = EffectShaders[1];
-						QualitySettings.SetQualityLevel((int)0, true);
+						QualitySettings.SetQualityLevel(0, true);
 					}
 				} else {				
 					_lowPerfStartTime = Time.time;

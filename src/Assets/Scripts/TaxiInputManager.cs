@@ -31,7 +31,7 @@ public class TaxiInputManager : BusInputManager {
         if ((_mission && _mission.Mode == GameMode.eTaxi) || _mission == null) {
             if (_iw == null) {
                 _npcSpawns = GameObject.FindGameObjectsWithTag("NPCSpawnLocation");
-                Debug.Log(("Spawns: " + _npcSpawns.Length.ToString()));
+                Debug.Log("Spawns: " + _npcSpawns.Length.ToString());
             }
         }
     }
