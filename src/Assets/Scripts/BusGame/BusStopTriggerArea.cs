@@ -102,12 +102,12 @@ public class BusStopTriggerArea : MonoBehaviour
                             {
 					    int pindex = Random.Range(0, passengers.Length);
 					    GameObject go = Instantiate(passengers[pindex], start.transform.position, start.transform.rotation) as GameObject;
-					    if ((PTSGlobals.Special & 1) != 0 && Random.Range(0, 2) == 0)
+					    if ((PTSGlobals.Special & SpecialEvents.HalloweenEvent) != 0 && Random.Range(0, 2) == 0)
 					    {
-                            Transform shape = SSTools.FindChildTransform("Hat", go.transform, true);
-                            if (shape != null)
+                            Transform hat = SSTools.FindChildTransform("Hat", go.transform, true);
+                            if (hat != null)
                             {
-                                shape.gameObject.SetActive(true);
+                                hat.gameObject.SetActive(true);
                             }
 					    }
 					    go.transform.parent = transform;
