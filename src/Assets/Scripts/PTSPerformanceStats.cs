@@ -35,7 +35,7 @@ public class PerformanceStats : MonoBehaviour
         _startTime = Time.realtimeSinceStartup;
         _startFrames = Time.frameCount;
         
-        _help = StatsLabel;
+        _label = StatsLabel;
 	}
 
     void OnEnable()
@@ -69,7 +69,7 @@ public class PerformanceStats : MonoBehaviour
     float _lastSecond = 0.0f;
 
 
-    private UILabel _help;
+    private UILabel _label;
 
 
     /// <summary>
@@ -94,11 +94,11 @@ public class PerformanceStats : MonoBehaviour
 
             if (ShowStats)
             {
-                _help.text = "PTS " + PTSGlobals.VERSION + "\n" + "FPS " + _fps.ToString() + " | " + _lowfps.ToString() + " | " + _highfps.ToString();
+                _label.text = "PTS " + PTSGlobals.VERSION + "\n" + "FPS " + _fps.ToString() + " | " + _lowfps.ToString() + " | " + _highfps.ToString();
             }
             else
             {
-                _help.text = "PTS " + PTSGlobals.VERSION;
+                _label.text = "PTS " + PTSGlobals.VERSION;
             }
         }
     }
