@@ -426,8 +426,8 @@ public class PTSInputManager : CarController
     }
 
     private void OnHitCameraChanged() {
-        Tag num = UIToggle.current.GetComponent<Tag>();
-        HitCameras[num.IntValue].gameObject.SetActive(UIToggle.current.value);
+        Tag tag = UIToggle.current.GetComponent<Tag>();
+        HitCameras[tag.IntValue].gameObject.SetActive(UIToggle.current.value);
     }
 
     protected virtual void OnHitContinue()

@@ -58,8 +58,8 @@ public class TaxiInputManager : BusInputManager {
                 float magn = (_transf.position - _targetPosition).magnitude;
 
                 if (magn <= 6f) {
-                    float m = magn > 6f ? magn - 6f : 6f - magn;
-                    UpdateScore((int)Mathf.Lerp(0f, 3f, m/6f));
+                    float diff = magn > 6f ? magn - 6f : 6f - magn;
+                    UpdateScore((int)Mathf.Lerp(0f, 3f, diff/6f));
                     DoorsAnimator.SetBool("OpenDoors", true);
 
                     if (_doorsCallback != null) {

@@ -48,7 +48,7 @@ public class BusProRoute : MonoBehaviour
         _visualize.Clear();
 
         _stopCount = 0;
-        int _stopTestCount = 0;
+        int stopTestCount = 0;
         TrafficWaypoint last = Begin;
         TrafficWaypoint currentStop = null;
         float distance = 0;
@@ -84,20 +84,20 @@ public class BusProRoute : MonoBehaviour
                 {
                     curwp.Stop = true;
                     _stopCount++;
-                    _stopTestCount = 0;
+                    stopTestCount = 0;
                     currentStop = last;
                 }
 			} else
 			{
-                _stopTestCount++;
+                stopTestCount++;
                 float distAdv = -1.0f;
                 if (MaxDistance >= 0) distAdv = MaxDistance;
-                if (distAdv >= 0 && distance >= distAdv && _stopTestCount > 2 && _stopCount > 0)
+                if (distAdv >= 0 && distance >= distAdv && stopTestCount > 2 && _stopCount > 0)
                 {
                     wpFinish = last;
                     break;
 				}
-				if (MaxStops >= 0 && _stopCount >= MaxStops && _stopTestCount > 2)
+				if (MaxStops >= 0 && _stopCount >= MaxStops && stopTestCount > 2)
 				{
                     wpFinish = last;
 					break;

@@ -786,8 +786,8 @@ public class BusInputManager : PTSInputManager
 
         // Set the start AI cell bus stops
 
-        BetterList<IWManager.IWPathData> id = _iw.GetAdjacentCells(cell, prev);
-        foreach (var paths in id)
+        BetterList<IWManager.IWPathData> adjacentCells = _iw.GetAdjacentCells(cell, prev);
+        foreach (var paths in adjacentCells)
         {
             if (paths.cd.cell == null)
             {
