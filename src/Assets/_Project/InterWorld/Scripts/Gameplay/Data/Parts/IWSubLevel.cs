@@ -1,5 +1,4 @@
 using UnityEngine;
-using RTMini;
 using System.Collections;
 using System.Collections.Generic;
 
