@@ -713,7 +713,7 @@ public class IWCell : MonoBehaviour
 							pos.y += 0.25f;
 							npc.Transf.parent = Transf;
 							npc.Transf.localPosition = pos;
-							npc.SetTarget((NPCMovementTarget)npctp.Target);
+							npc.SetTarget(npctp.Target);
 							npctp.NPC = npc;
 						}
 					}

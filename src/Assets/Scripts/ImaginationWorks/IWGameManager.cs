@@ -170,7 +170,7 @@ public class IWGameManager : BusGameManager
 		}
 		else if (_raceOrder == cp.Order)
 		{
-			_raceEndTime += (float)cp.TimeLimit;
+			_raceEndTime += cp.TimeLimit;
 			PTSInputManager input = LocalVehicle.GetComponent<PTSInputManager>();
 			input.UpdateScore(cp.Reward);
 			_raceOrder = cp.Order + 1;
@@ -200,7 +200,7 @@ public class IWGameManager : BusGameManager
 
 				if (!_chkpntCells.ContainsKey(cp.Order))
 				{
-					IWCell p = (IWCell)cp.GetComponentInParent<IWCell>();
+					IWCell p = cp.GetComponentInParent<IWCell>();
 					IWDirection entry = default(IWDirection);
 					Vector3 cpforward = cp.Transf.forward;
 					float cpangle0 = Vector3.Angle(cpforward, new Vector3(1f, 0f, 0f));
@@ -251,7 +251,7 @@ public class IWGameManager : BusGameManager
 
 				if (!_chkpntCells.ContainsKey(cp.Order))
 				{
-					IWCell p = (IWCell)cp.GetComponentInParent<IWCell>();
+					IWCell p = cp.GetComponentInParent<IWCell>();
 					IWDirection entry = default(IWDirection);
 					Vector3 cpforward = cp.Transf.forward;
 					Debug.Log(cpforward);
