@@ -628,7 +628,7 @@ public class IWCell : MonoBehaviour
 			if(total < (80*80) && _nextCellSpawn < Time.time) {
 				_nextCellSpawn = Time.time + 0.5f;
 				//find closest free exit
-				IWDirection dir = (IWDirection)0;
+				IWDirection dir = IWDirection.IWNone;
 				float closestdist = float.MaxValue;
 				int exits = 0;
 				if(IsExit(IWDirection.IWNorth) && _neighbours[0] == null) {

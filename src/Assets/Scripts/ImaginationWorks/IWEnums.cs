@@ -1,4 +1,4 @@
-// Cell sides, as bit flags (IWCell.Exits); IWNone (0) is "no side", as the code's (IWDirection)0 checks mean.
+// Cell sides, as bit flags (IWCell.Exits); IWNone (0) is "no side".
 [System.Flags]
 public enum IWDirection {
 	IWNone = 0,

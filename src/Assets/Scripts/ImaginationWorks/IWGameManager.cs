@@ -201,7 +201,7 @@ public class IWGameManager : BusGameManager
 				if (!_chkpntCells.ContainsKey(cp.Order))
 				{
 					IWCell p = cp.GetComponentInParent<IWCell>();
-					IWDirection entry = default(IWDirection);
+					IWDirection entry = IWDirection.IWNone;
 					Vector3 cpforward = cp.Transf.forward;
 					float cpangle0 = Vector3.Angle(cpforward, new Vector3(1f, 0f, 0f));
 					float cpangle1 = Vector3.Angle(cpforward, new Vector3(-1f, 0f, 0f));
@@ -252,7 +252,7 @@ public class IWGameManager : BusGameManager
 				if (!_chkpntCells.ContainsKey(cp.Order))
 				{
 					IWCell p = cp.GetComponentInParent<IWCell>();
-					IWDirection entry = default(IWDirection);
+					IWDirection entry = IWDirection.IWNone;
 					Vector3 cpforward = cp.Transf.forward;
 					Debug.Log(cpforward);
 					if (cpforward.x > 0.1f)

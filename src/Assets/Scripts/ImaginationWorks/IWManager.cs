@@ -729,10 +729,10 @@ public class IWManager : MonoBehaviour
 	{
 		// set direct target and build path
 		IWCell c = source.GetComponentInParent<IWCell>();
-		IWRouteData ird = new IWRouteData(tx, ty, 0);
+		IWRouteData ird = new IWRouteData(tx, ty, IWDirection.IWNone);
 		ird.celldata = _cells[ird.key];
 		ird.entry = entry;
-		ird.exit = 0;
+		ird.exit = IWDirection.IWNone;
 		ird.pathidx = 0;
 		ird.path = new BetterList<IWPathData>();
 		_routeTarget = ird;
@@ -1162,8 +1162,8 @@ public class IWManager : MonoBehaviour
 			// exists direct path?
 			if (_routeTarget.pathidx < _routeTarget.path.Count)
 			{
-				IWDirection dir = 0;
-				IWDirection entr = 0;
+				IWDirection dir = IWDirection.IWNone;
+				IWDirection entr = IWDirection.IWNone;
 				
 				// add path direction arrow
 				IWPathData p2 = _routeTarget.path[_routeTarget.pathidx];
@@ -1172,7 +1172,7 @@ public class IWManager : MonoBehaviour
 					// get entry and target dirs
 					entr = GetOppositeDirection(GetExitDirection(c.X, c.Y, p.X, p.Y));
 					dir = GetExitDirection(p.X, p.Y, p2.X, p2.Y) ;
-					if (entr != 0 && dir != 0)
+					if (entr != IWDirection.IWNone && dir != IWDirection.IWNone)
 					{
 						// spawn arrow to waypoint
 						IWCellData cd = _cells[p.key];
@@ -1216,7 +1216,7 @@ public class IWManager : MonoBehaviour
 		{
 			IWPathData path = _routeTarget.path[_routeTarget.pathidx];
 			_routeTarget.pathidx ++;
-			IWDirection dir = 0;
+			IWDirection dir = IWDirection.IWNone;
 			if (path.Y > c.Y)
 				dir = IWDirection.IWNorth;
 			else if (path.Y < c.Y)
@@ -1226,11 +1226,11 @@ public class IWManager : MonoBehaviour
 			else if (path.X < c.X)
 				dir = IWDirection.IWEast;
 
-			IWDirection entry = 0;
-			if (dir != 0)
+			IWDirection entry = IWDirection.IWNone;
+			if (dir != IWDirection.IWNone)
 			{
 				entry = GetCellEntryFromWaypoint(wp, c);
-				if (entry != 0)
+				if (entry != IWDirection.IWNone)
 				{
 					if (_arrowInstance != null)
 					{
@@ -1241,13 +1241,13 @@ public class IWManager : MonoBehaviour
 			}
 
 			// if exists next path => spawn next arrow
-			if (dir != 0 && entry != 0 && _routeTarget.pathidx < _routeTarget.path.Count)
+			if (dir != IWDirection.IWNone && entry != IWDirection.IWNone && _routeTarget.pathidx < _routeTarget.path.Count)
 			{
 				entry = GetOppositeDirection(dir);
 				IWPathData npath = _routeTarget.path[_routeTarget.pathidx];
 				dir = GetExitDirection(path.X, path.Y, npath.X, npath.Y);
 				IWCellData cd = _cells[path.key];
-				if (dir != 0 && entry != 0 && cd.cell != null)
+				if (dir != IWDirection.IWNone && entry != IWDirection.IWNone && cd.cell != null)
 				{
 					if (_nxarrowInstance != null)
 					{
@@ -1293,7 +1293,7 @@ public class IWManager : MonoBehaviour
 			}
 		}
 
-		return 0;
+		return IWDirection.IWNone;
 	}
 
 	private bool _FindCellWaypoint(TrafficWaypoint w, TrafficWaypoint wp, Transform parent)
@@ -1349,12 +1349,12 @@ public class IWManager : MonoBehaviour
 		if (exit == IWDirection.IWSouth) return IWDirection.IWNorth;
 		if (exit == IWDirection.IWEast) return IWDirection.IWWest;
 		if (exit == IWDirection.IWWest) return IWDirection.IWEast;
-		return 0;
+		return IWDirection.IWNone;
 	}
 
 	public static IWDirection GetExitDirection(int fromX, int fromY, int toX, int toY)
 	{
-		IWDirection dir = 0;
+		IWDirection dir = IWDirection.IWNone;
 		if (toY > fromY)
 			dir = IWDirection.IWNorth;
 		else if (toY < fromY)
