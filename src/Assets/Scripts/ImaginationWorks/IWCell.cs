@@ -310,8 +310,8 @@ public class IWCell : MonoBehaviour
 	
 	public BetterList<IWRoadData> GetAllTrafficEntries(BetterList<IWRoadData> res, BetterList<IWRoadData> cache) {
 		//release all currently assigned data
-		foreach(IWRoadData res1 in res) {
-			cache.Add(res1);
+		foreach(IWRoadData assigned in res) {
+			cache.Add(assigned);
 		}
 		res.Clear();
 		
@@ -389,8 +389,8 @@ public class IWCell : MonoBehaviour
 	
 	public BetterList<IWRoadData> GetAllTrafficExits(BetterList<IWRoadData> res, BetterList<IWRoadData> cache) {
 		//release all currently assigned data
-		foreach(IWRoadData res1 in res) {
-			cache.Add(res1);
+		foreach(IWRoadData assigned in res) {
+			cache.Add(assigned);
 		}
 		res.Clear();
 		
@@ -467,8 +467,8 @@ public class IWCell : MonoBehaviour
 	}
 	
 	public bool IsNorthEntry(TrafficWaypoint w) {
-		foreach(TrafficWaypoint w1 in _trafficNorthEntries) {
-			if(w1 == w) {
+		foreach(TrafficWaypoint entry in _trafficNorthEntries) {
+			if(entry == w) {
 				return true;
 			}
 		}
@@ -476,8 +476,8 @@ public class IWCell : MonoBehaviour
 	}
 	
 	public bool IsSouthEntry(TrafficWaypoint w) {
-		foreach(TrafficWaypoint w1 in _trafficSouthEntries) {
-			if(w1 == w) {
+		foreach(TrafficWaypoint entry in _trafficSouthEntries) {
+			if(entry == w) {
 				return true;
 			}
 		}
@@ -485,8 +485,8 @@ public class IWCell : MonoBehaviour
 	}
 	
 	public bool IsWestEntry(TrafficWaypoint w) {
-		foreach(TrafficWaypoint w1 in _trafficWestEntries) {
-			if(w1 == w) {
+		foreach(TrafficWaypoint entry in _trafficWestEntries) {
+			if(entry == w) {
 				return true;
 			}
 		}
@@ -494,8 +494,8 @@ public class IWCell : MonoBehaviour
 	}
 	
 	public bool IsEastEntry(TrafficWaypoint w) {
-		foreach(TrafficWaypoint w1 in _trafficEastEntries) {
-			if(w1 == w) {
+		foreach(TrafficWaypoint entry in _trafficEastEntries) {
+			if(entry == w) {
 				return true;
 			}
 		}
@@ -504,8 +504,8 @@ public class IWCell : MonoBehaviour
 
 	
 	public bool IsNorthExit(TrafficWaypoint w) {
-		foreach(TrafficWaypoint w1 in _trafficNorthExits) {
-			if(w1 == w) {
+		foreach(TrafficWaypoint exit in _trafficNorthExits) {
+			if(exit == w) {
 				return true;
 			}
 		}
@@ -513,8 +513,8 @@ public class IWCell : MonoBehaviour
 	}
 	
 	public bool IsSouthExit(TrafficWaypoint w) {
-		foreach(TrafficWaypoint w1 in _trafficSouthExits) {
-			if(w1 == w) {
+		foreach(TrafficWaypoint exit in _trafficSouthExits) {
+			if(exit == w) {
 				return true;
 			}
 		}
@@ -522,8 +522,8 @@ public class IWCell : MonoBehaviour
 	}
 	
 	public bool IsWestExit(TrafficWaypoint w) {
-		foreach(TrafficWaypoint w1 in _trafficWestExits) {
-			if(w1 == w) {
+		foreach(TrafficWaypoint exit in _trafficWestExits) {
+			if(exit == w) {
 				return true;
 			}
 		}
@@ -531,8 +531,8 @@ public class IWCell : MonoBehaviour
 	}
 	
 	public bool IsEastExit(TrafficWaypoint w) {
-		foreach(TrafficWaypoint w1 in _trafficEastExits) {
-			if(w1 == w) {
+		foreach(TrafficWaypoint exit in _trafficEastExits) {
+			if(exit == w) {
 				return true;
 			}
 		}

@@ -203,19 +203,19 @@ public class IWGameManager : BusGameManager
 					IWCell p = cp.GetComponentInParent<IWCell>();
 					IWDirection entry = IWDirection.IWNone;
 					Vector3 cpforward = cp.Transf.forward;
-					float cpangle0 = Vector3.Angle(cpforward, new Vector3(1f, 0f, 0f));
-					float cpangle1 = Vector3.Angle(cpforward, new Vector3(-1f, 0f, 0f));
-					float cpangle2 = Vector3.Angle(cpforward, new Vector3(0f, 0f, 1f));
-					float cpangle3 = Vector3.Angle(cpforward, new Vector3(0f, 0f, -1f));
-					if(cpangle0 <= cpangle1 && cpangle0 <= cpangle2 && cpangle0 <= cpangle3)
+					float angleXPos = Vector3.Angle(cpforward, new Vector3(1f, 0f, 0f));
+					float angleXNeg = Vector3.Angle(cpforward, new Vector3(-1f, 0f, 0f));
+					float angleZPos = Vector3.Angle(cpforward, new Vector3(0f, 0f, 1f));
+					float angleZNeg = Vector3.Angle(cpforward, new Vector3(0f, 0f, -1f));
+					if(angleXPos <= angleXNeg && angleXPos <= angleZPos && angleXPos <= angleZNeg)
 					{
 						entry = IWDirection.IWSouth;
 					}
-					else if(cpangle1 <= cpangle0 && cpangle1 <= cpangle2 && cpangle1 <= cpangle3)
+					else if(angleXNeg <= angleXPos && angleXNeg <= angleZPos && angleXNeg <= angleZNeg)
 					{
 						entry = IWDirection.IWNorth;
 					}
-					else if(cpangle2 <= cpangle0 && cpangle2 <= cpangle1 && cpangle2 <= cpangle3)
+					else if(angleZPos <= angleXPos && angleZPos <= angleXNeg && angleZPos <= angleZNeg)
 					{
 						entry = IWDirection.IWEast;
 					}

@@ -176,14 +176,14 @@ public class IWManager : MonoBehaviour
 		// assets
 		foreach (GameObject a in Assets) 
 		{
-			IWAsset dest = a.GetComponent<IWAsset>();
-			if (!_assetPrefabs.ContainsKey(dest.Type)) 
+			IWAsset asset = a.GetComponent<IWAsset>();
+			if (!_assetPrefabs.ContainsKey(asset.Type)) 
 			{
-				_assetPrefabs.Add(dest.Type, new List<GameObject>());
+				_assetPrefabs.Add(asset.Type, new List<GameObject>());
 			}
-			List<GameObject> gos = _assetPrefabs[dest.Type];
+			List<GameObject> gos = _assetPrefabs[asset.Type];
 			gos.Add(a);
-			_asset2Prefab.Add(dest.PrefabId, a);
+			_asset2Prefab.Add(asset.PrefabId, a);
 		}
 
 		// game random
@@ -217,8 +217,8 @@ public class IWManager : MonoBehaviour
 					entries.Add(IWDirection.IWEast, new List<int>());
 					_line2entry.Add(line, entries);
 				}
-				Dictionary<IWDirection, List<int>> entries2 = _line2entry[line];
-				entries2[IWDirection.IWNorth].Add(c.PrefabId);
+				Dictionary<IWDirection, List<int>> lineEntries = _line2entry[line];
+				lineEntries[IWDirection.IWNorth].Add(c.PrefabId);
 			}
 			if (c.IsExit(IWDirection.IWSouth))
 			{
@@ -232,8 +232,8 @@ public class IWManager : MonoBehaviour
 					entries.Add(IWDirection.IWEast, new List<int>());
 					_line2entry.Add(line, entries);
 				}
-				Dictionary<IWDirection, List<int>> entries2 = _line2entry[line];
-				entries2[IWDirection.IWSouth].Add(c.PrefabId);
+				Dictionary<IWDirection, List<int>> lineEntries = _line2entry[line];
+				lineEntries[IWDirection.IWSouth].Add(c.PrefabId);
 			}
 			if (c.IsExit(IWDirection.IWWest))
 			{
@@ -247,8 +247,8 @@ public class IWManager : MonoBehaviour
 					entries.Add(IWDirection.IWEast, new List<int>());
 					_line2entry.Add(line, entries);
 				}
-				Dictionary<IWDirection, List<int>> entries2 = _line2entry[line];
-				entries2[IWDirection.IWWest].Add(c.PrefabId);
+				Dictionary<IWDirection, List<int>> lineEntries = _line2entry[line];
+				lineEntries[IWDirection.IWWest].Add(c.PrefabId);
 			}
 			if (c.IsExit(IWDirection.IWEast))
 			{
@@ -262,8 +262,8 @@ public class IWManager : MonoBehaviour
 					entries.Add(IWDirection.IWEast, new List<int>());
 					_line2entry.Add(line, entries);
 				}
-				Dictionary<IWDirection, List<int>> entries2 = _line2entry[line];
-				entries2[IWDirection.IWEast].Add(c.PrefabId);
+				Dictionary<IWDirection, List<int>> lineEntries = _line2entry[line];
+				lineEntries[IWDirection.IWEast].Add(c.PrefabId);
 			}
 		}
 	}
@@ -439,11 +439,11 @@ public class IWManager : MonoBehaviour
 		return ncell;
 	}
 
-	private int GetEntryCell(int lines, IWDirection entry, uint i)
+	private int GetEntryCell(int lines, IWDirection entry, uint seed)
 	{
 		Dictionary<IWDirection, List<int>> entries = _line2entry[lines];
 		List<int> prefabs = entries[entry];
-		return prefabs[(int) (i % prefabs.Count)];
+		return prefabs[(int) (seed % prefabs.Count)];
 	}
 
 	public void SpawnCellAssets(IWCell cell, IWCellData iwcd)
@@ -621,22 +621,22 @@ public class IWManager : MonoBehaviour
 			List<GameObject> prefabs = _assetPrefabs[type];
 			int idx = (int)(seed % prefabs.Count);
 			GameObject iwa = prefabs[idx];
-			IWAsset dest = iwa.GetComponent<IWAsset>();
-			if (!_assetCache.ContainsKey(dest.PrefabId))
+			IWAsset asset = iwa.GetComponent<IWAsset>();
+			if (!_assetCache.ContainsKey(asset.PrefabId))
 			{
-				_assetCache.Add(dest.PrefabId, new List<IWAsset>());
+				_assetCache.Add(asset.PrefabId, new List<IWAsset>());
 			}
-			List<IWAsset> assets = _assetCache[dest.PrefabId];
+			List<IWAsset> assets = _assetCache[asset.PrefabId];
 			if (assets.Count == 0)
 			{
 				GameObject go = Instantiate(iwa) as GameObject;
-				dest = go.GetComponent<IWAsset>();
-				assets.Add(dest);
+				asset = go.GetComponent<IWAsset>();
+				assets.Add(asset);
 			}
-			dest = assets[assets.Count-1];
+			asset = assets[assets.Count-1];
 			assets.RemoveAt(assets.Count - 1);
-			dest.gameObject.SetActive (true);
-			return dest;
+			asset.gameObject.SetActive (true);
+			return asset;
 		}
 		
 		return null;
@@ -655,8 +655,8 @@ public class IWManager : MonoBehaviour
 			{
 				GameObject iwa = _asset2Prefab [prefabId];
 				GameObject go = Instantiate (iwa) as GameObject;
-				IWAsset dest = go.GetComponent<IWAsset> ();
-				assets.Add (dest);
+				IWAsset asset = go.GetComponent<IWAsset> ();
+				assets.Add (asset);
 			}
 			else
 			{
@@ -1640,29 +1640,29 @@ public class IWManager : MonoBehaviour
 		AddVisitedPath(pd);
 	}
 
-	private bool GetCellEntry(IWCell cell, TrafficWaypoint wp, out IWDirection exit)
+	private bool GetCellEntry(IWCell cell, TrafficWaypoint wp, out IWDirection entry)
 	{
 		if (cell.IsExit(IWDirection.IWNorth) && cell.IsNorthEntry(wp)) 
 		{
-			exit = IWDirection.IWNorth;
+			entry = IWDirection.IWNorth;
 			return true;
 		}
 		else if (cell.IsExit(IWDirection.IWSouth) && cell.IsSouthEntry(wp))
 		{
-			exit = IWDirection.IWSouth;
+			entry = IWDirection.IWSouth;
 			return true;
 		}
 		else if (cell.IsExit(IWDirection.IWEast) && cell.IsEastEntry(wp)) 
 		{
-			exit = IWDirection.IWEast;
+			entry = IWDirection.IWEast;
 			return true;
 		}
 		else if (cell.IsExit(IWDirection.IWWest) && cell.IsWestEntry(wp)) 
 		{
-			exit = IWDirection.IWWest;
+			entry = IWDirection.IWWest;
 			return true;
 		}
-		exit = IWDirection.IWEast;
+		entry = IWDirection.IWEast;
 		return false;
 	}
 

@@ -23,19 +23,19 @@ public class IWNPCTarget : NPCMovementTarget
 
     public override NPCMovementTarget GetNextTarget(NPCMovement npc)
     {
-        var npid = npc as IWNPCMovement;
+        var iwnpc = npc as IWNPCMovement;
 
-        if(npid)
+        if(iwnpc)
         {
             var nt = base.GetNextTarget(npc);
             
             if(nt == null)
             {
-                return npid.PrevTarget;
+                return iwnpc.PrevTarget;
             }
             else
             {
-                npid.PrevTarget = npid.LastTarget as IWNPCTarget;
+                iwnpc.PrevTarget = iwnpc.LastTarget as IWNPCTarget;
                 return nt;
             }
         }
