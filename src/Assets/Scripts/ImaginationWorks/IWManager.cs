@@ -176,14 +176,14 @@ public class IWManager : MonoBehaviour
 		// assets
 		foreach (GameObject a in Assets) 
 		{
-			IWAsset dest = a.GetComponent<IWAsset>();
-			if (!_assetPrefabs.ContainsKey(dest.Type)) 
+			IWAsset asset = a.GetComponent<IWAsset>();
+			if (!_assetPrefabs.ContainsKey(asset.Type)) 
 			{
-				_assetPrefabs.Add(dest.Type, new List<GameObject>());
+				_assetPrefabs.Add(asset.Type, new List<GameObject>());
 			}
-			List<GameObject> gos = _assetPrefabs[dest.Type];
+			List<GameObject> gos = _assetPrefabs[asset.Type];
 			gos.Add(a);
-			_asset2Prefab.Add(dest.PrefabId, a);
+			_asset2Prefab.Add(asset.PrefabId, a);
 		}
 
 		// game random
@@ -217,8 +217,8 @@ public class IWManager : MonoBehaviour
 					entries.Add(IWDirection.IWEast, new List<int>());
 					_line2entry.Add(line, entries);
 				}
-				Dictionary<IWDirection, List<int>> entries2 = _line2entry[line];
-				entries2[IWDirection.IWNorth].Add(c.PrefabId);
+				Dictionary<IWDirection, List<int>> lineEntries = _line2entry[line];
+				lineEntries[IWDirection.IWNorth].Add(c.PrefabId);
 			}
 			if (c.IsExit(IWDirection.IWSouth))
 			{
@@ -232,8 +232,8 @@ public class IWManager : MonoBehaviour
 					entries.Add(IWDirection.IWEast, new List<int>());
 					_line2entry.Add(line, entries);
 				}
-				Dictionary<IWDirection, List<int>> entries2 = _line2entry[line];
-				entries2[IWDirection.IWSouth].Add(c.PrefabId);
+				Dictionary<IWDirection, List<int>> lineEntries = _line2entry[line];
+				lineEntries[IWDirection.IWSouth].Add(c.PrefabId);
 			}
 			if (c.IsExit(IWDirection.IWWest))
 			{
@@ -247,8 +247,8 @@ public class IWManager : MonoBehaviour
 					entries.Add(IWDirection.IWEast, new List<int>());
 					_line2entry.Add(line, entries);
 				}
-				Dictionary<IWDirection, List<int>> entries2 = _line2entry[line];
-				entries2[IWDirection.IWWest].Add(c.PrefabId);
+				Dictionary<IWDirection, List<int>> lineEntries = _line2entry[line];
+				lineEntries[IWDirection.IWWest].Add(c.PrefabId);
 			}
 			if (c.IsExit(IWDirection.IWEast))
 			{
@@ -262,8 +262,8 @@ public class IWManager : MonoBehaviour
 					entries.Add(IWDirection.IWEast, new List<int>());
 					_line2entry.Add(line, entries);
 				}
-				Dictionary<IWDirection, List<int>> entries2 = _line2entry[line];
-				entries2[IWDirection.IWEast].Add(c.PrefabId);
+				Dictionary<IWDirection, List<int>> lineEntries = _line2entry[line];
+				lineEntries[IWDirection.IWEast].Add(c.PrefabId);
 			}
 		}
 	}
@@ -439,11 +439,11 @@ public class IWManager : MonoBehaviour
 		return ncell;
 	}
 
-	private int GetEntryCell(int lines, IWDirection entry, uint i)
+	private int GetEntryCell(int lines, IWDirection entry, uint seed)
 	{
 		Dictionary<IWDirection, List<int>> entries = _line2entry[lines];
 		List<int> prefabs = entries[entry];
-		return prefabs[(int) (i % prefabs.Count)];
+		return prefabs[(int) (seed % prefabs.Count)];
 	}
 
 	public void SpawnCellAssets(IWCell cell, IWCellData iwcd)
@@ -621,22 +621,22 @@ public class IWManager : MonoBehaviour
 			List<GameObject> prefabs = _assetPrefabs[type];
 			int idx = (int)(seed % prefabs.Count);
 			GameObject iwa = prefabs[idx];
-			IWAsset dest = iwa.GetComponent<IWAsset>();
-			if (!_assetCache.ContainsKey(dest.PrefabId))
+			IWAsset asset = iwa.GetComponent<IWAsset>();
+			if (!_assetCache.ContainsKey(asset.PrefabId))
 			{
-				_assetCache.Add(dest.PrefabId, new List<IWAsset>());
+				_assetCache.Add(asset.PrefabId, new List<IWAsset>());
 			}
-			List<IWAsset> assets = _assetCache[dest.PrefabId];
+			List<IWAsset> assets = _assetCache[asset.PrefabId];
 			if (assets.Count == 0)
 			{
 				GameObject go = Instantiate(iwa) as GameObject;
-				dest = go.GetComponent<IWAsset>();
-				assets.Add(dest);
+				asset = go.GetComponent<IWAsset>();
+				assets.Add(asset);
 			}
-			dest = assets[assets.Count-1];
+			asset = assets[assets.Count-1];
 			assets.RemoveAt(assets.Count - 1);
-			dest.gameObject.SetActive (true);
-			return dest;
+			asset.gameObject.SetActive (true);
+			return asset;
 		}
 		
 		return null;
@@ -655,8 +655,8 @@ public class IWManager : MonoBehaviour
 			{
 				GameObject iwa = _asset2Prefab [prefabId];
 				GameObject go = Instantiate (iwa) as GameObject;
-				IWAsset dest = go.GetComponent<IWAsset> ();
-				assets.Add (dest);
+				IWAsset asset = go.GetComponent<IWAsset> ();
+				assets.Add (asset);
 			}
 			else
 			{
@@ -729,10 +729,10 @@ public class IWManager : MonoBehaviour
 	{
 		// set direct target and build path
 		IWCell c = source.GetComponentInParent<IWCell>();
-		IWRouteData ird = new IWRouteData(tx, ty, 0);
+		IWRouteData ird = new IWRouteData(tx, ty, IWDirection.IWNone);
 		ird.celldata = _cells[ird.key];
 		ird.entry = entry;
-		ird.exit = 0;
+		ird.exit = IWDirection.IWNone;
 		ird.pathidx = 0;
 		ird.path = new BetterList<IWPathData>();
 		_routeTarget = ird;
@@ -1162,8 +1162,8 @@ public class IWManager : MonoBehaviour
 			// exists direct path?
 			if (_routeTarget.pathidx < _routeTarget.path.Count)
 			{
-				IWDirection dir = 0;
-				IWDirection entr = 0;
+				IWDirection dir = IWDirection.IWNone;
+				IWDirection entr = IWDirection.IWNone;
 				
 				// add path direction arrow
 				IWPathData p2 = _routeTarget.path[_routeTarget.pathidx];
@@ -1172,7 +1172,7 @@ public class IWManager : MonoBehaviour
 					// get entry and target dirs
 					entr = GetOppositeDirection(GetExitDirection(c.X, c.Y, p.X, p.Y));
 					dir = GetExitDirection(p.X, p.Y, p2.X, p2.Y) ;
-					if (entr != 0 && dir != 0)
+					if (entr != IWDirection.IWNone && dir != IWDirection.IWNone)
 					{
 						// spawn arrow to waypoint
 						IWCellData cd = _cells[p.key];
@@ -1216,7 +1216,7 @@ public class IWManager : MonoBehaviour
 		{
 			IWPathData path = _routeTarget.path[_routeTarget.pathidx];
 			_routeTarget.pathidx ++;
-			IWDirection dir = 0;
+			IWDirection dir = IWDirection.IWNone;
 			if (path.Y > c.Y)
 				dir = IWDirection.IWNorth;
 			else if (path.Y < c.Y)
@@ -1226,11 +1226,11 @@ public class IWManager : MonoBehaviour
 			else if (path.X < c.X)
 				dir = IWDirection.IWEast;
 
-			IWDirection entry = 0;
-			if (dir != 0)
+			IWDirection entry = IWDirection.IWNone;
+			if (dir != IWDirection.IWNone)
 			{
 				entry = GetCellEntryFromWaypoint(wp, c);
-				if (entry != 0)
+				if (entry != IWDirection.IWNone)
 				{
 					if (_arrowInstance != null)
 					{
@@ -1241,13 +1241,13 @@ public class IWManager : MonoBehaviour
 			}
 
 			// if exists next path => spawn next arrow
-			if (dir != 0 && entry != 0 && _routeTarget.pathidx < _routeTarget.path.Count)
+			if (dir != IWDirection.IWNone && entry != IWDirection.IWNone && _routeTarget.pathidx < _routeTarget.path.Count)
 			{
 				entry = GetOppositeDirection(dir);
 				IWPathData npath = _routeTarget.path[_routeTarget.pathidx];
 				dir = GetExitDirection(path.X, path.Y, npath.X, npath.Y);
 				IWCellData cd = _cells[path.key];
-				if (dir != 0 && entry != 0 && cd.cell != null)
+				if (dir != IWDirection.IWNone && entry != IWDirection.IWNone && cd.cell != null)
 				{
 					if (_nxarrowInstance != null)
 					{
@@ -1293,7 +1293,7 @@ public class IWManager : MonoBehaviour
 			}
 		}
 
-		return 0;
+		return IWDirection.IWNone;
 	}
 
 	private bool _FindCellWaypoint(TrafficWaypoint w, TrafficWaypoint wp, Transform parent)
@@ -1349,12 +1349,12 @@ public class IWManager : MonoBehaviour
 		if (exit == IWDirection.IWSouth) return IWDirection.IWNorth;
 		if (exit == IWDirection.IWEast) return IWDirection.IWWest;
 		if (exit == IWDirection.IWWest) return IWDirection.IWEast;
-		return 0;
+		return IWDirection.IWNone;
 	}
 
 	public static IWDirection GetExitDirection(int fromX, int fromY, int toX, int toY)
 	{
-		IWDirection dir = 0;
+		IWDirection dir = IWDirection.IWNone;
 		if (toY > fromY)
 			dir = IWDirection.IWNorth;
 		else if (toY < fromY)
@@ -1640,29 +1640,29 @@ public class IWManager : MonoBehaviour
 		AddVisitedPath(pd);
 	}
 
-	private bool GetCellEntry(IWCell cell, TrafficWaypoint wp, out IWDirection exit)
+	private bool GetCellEntry(IWCell cell, TrafficWaypoint wp, out IWDirection entry)
 	{
 		if (cell.IsExit(IWDirection.IWNorth) && cell.IsNorthEntry(wp)) 
 		{
-			exit = IWDirection.IWNorth;
+			entry = IWDirection.IWNorth;
 			return true;
 		}
 		else if (cell.IsExit(IWDirection.IWSouth) && cell.IsSouthEntry(wp))
 		{
-			exit = IWDirection.IWSouth;
+			entry = IWDirection.IWSouth;
 			return true;
 		}
 		else if (cell.IsExit(IWDirection.IWEast) && cell.IsEastEntry(wp)) 
 		{
-			exit = IWDirection.IWEast;
+			entry = IWDirection.IWEast;
 			return true;
 		}
 		else if (cell.IsExit(IWDirection.IWWest) && cell.IsWestEntry(wp)) 
 		{
-			exit = IWDirection.IWWest;
+			entry = IWDirection.IWWest;
 			return true;
 		}
-		exit = IWDirection.IWEast;
+		entry = IWDirection.IWEast;
 		return false;
 	}
 
