@@ -62,7 +62,7 @@ public class SimpleTraffic : MonoBehaviour {
         _speed = _desiredSpeed * 3.6f;
         _trafficCheckDistance = Mathf.Clamp(_speed / 2f, 5, 24);
         Vector3 forward = _transf.forward;
-        Vector3 chiptf = _next.Transf.position - _transf.position;
+        Vector3 toNext = _next.Transf.position - _transf.position;
         float limitInMs = _speedLimit / 3.6f;
         if (_desiredSpeed > limitInMs) {
             _desiredSpeed = Mathf.MoveTowards(_desiredSpeed, limitInMs, Time.deltaTime * 4f);
@@ -156,8 +156,8 @@ public class SimpleTraffic : MonoBehaviour {
         _body.velocity = forward * _desiredSpeed;
         _body.angularVelocity = Vector3.zero;
         if (_desiredSpeed > .1f) {
-            chiptf.y = 0;
-            _transf.rotation = Quaternion.RotateTowards(_transf.rotation, Quaternion.LookRotation(chiptf), Time.deltaTime * Vector3.Angle(chiptf, forward) * (_speed > 20 ? _speed / 10 : 2));
+            toNext.y = 0;
+            _transf.rotation = Quaternion.RotateTowards(_transf.rotation, Quaternion.LookRotation(toNext), Time.deltaTime * Vector3.Angle(toNext, forward) * (_speed > 20 ? _speed / 10 : 2));
         }
 
     }
@@ -216,10 +216,10 @@ public class SimpleTraffic : MonoBehaviour {
         return wp.GetNextWaypoint();
     }
 
-    private void UpdateNextWaypoint(TrafficWaypoint temp) {
+    private void UpdateNextWaypoint(TrafficWaypoint waypoint) {
         _next.RemoveSimpleVehicle(this);
-        temp.AddSimpleVehicle(this);
-        _next = temp;
+        waypoint.AddSimpleVehicle(this);
+        _next = waypoint;
         TravelDistance += _totalDistance;
         _totalDistance = (_next.transform.position - _transf.position).magnitude;
         // interpolate SpeedLimit with _forward
