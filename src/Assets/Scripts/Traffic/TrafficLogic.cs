@@ -353,12 +353,12 @@ public class TrafficLogic : CarController
 	
 	void OnTriggerEnter(Collider col)
 	{
-		var temp = col.GetComponent<TrafficWaypoint>();
+		var wp = col.GetComponent<TrafficWaypoint>();
 		
-		if(temp == null)
+		if(wp == null)
 			return;
 
-		float angle = Vector3.Angle(_transf.forward,temp.transform.forward);
+		float angle = Vector3.Angle(_transf.forward,wp.transform.forward);
 		if(angle >= 90.0f)
 			return;
 
@@ -367,11 +367,11 @@ public class TrafficLogic : CarController
 		{
 			if(Priority == int.MaxValue)
 				Priority = Random.Range(0,int.MaxValue);
-			_next = temp;
+			_next = wp;
 		}
 			
 		// Right waypoint
-		if(_next != temp) return;
+		if(_next != wp) return;
 		
 		TrafficWaypoint future;
 		
@@ -396,13 +396,13 @@ public class TrafficLogic : CarController
 		}
 	}
 	
-	private void UpdateNextWaypoint(TrafficWaypoint temp)
+	private void UpdateNextWaypoint(TrafficWaypoint waypoint)
 	{
 		_next.RemovePriorityVehicle(this);
-		temp.AddPriorityVehicle(this);
+		waypoint.AddPriorityVehicle(this);
 		
 		_prev = _next;
-		_next = temp;
+		_next = waypoint;
 
 		TravelDistance += _totalDistance;
 		_totalDistance = (_next.transform.position - _transf.position).magnitude;
