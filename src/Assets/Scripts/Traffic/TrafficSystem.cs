@@ -77,15 +77,15 @@ public class TrafficSystem : MonoBehaviour
 		
 		foreach(var go in _running)
 		{
-			Vector3 tovalid = PlayerVehicle.position - go.transform.position;
-			if(tovalid.sqrMagnitude > (RemoveDistance * RemoveDistance))
+			Vector3 toPlayer = PlayerVehicle.position - go.transform.position;
+			if(toPlayer.sqrMagnitude > (RemoveDistance * RemoveDistance))
 			{
 				RemoveRunning(go);
 				break;
 			}
 
-			float angle = Vector3.Dot(tovalid,go.transform.forward);
-			if(angle < RemoveOtherDirection)
+			float playerAhead = Vector3.Dot(toPlayer,go.transform.forward);
+			if(playerAhead < RemoveOtherDirection)
 			{
 				RemoveRunning(go);
 				break;
@@ -298,8 +298,8 @@ public class TrafficSystem : MonoBehaviour
 		_tempList.Clear();
 		foreach(var go in _running)
 		{
-			SimpleTraffic pr = go.GetComponent<SimpleTraffic>();
-			if(pr.IsDepending(transf))
+			SimpleTraffic vl = go.GetComponent<SimpleTraffic>();
+			if(vl.IsDepending(transf))
 			{
 				_tempList.Add(go);
 			}
