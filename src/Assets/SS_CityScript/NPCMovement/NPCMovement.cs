@@ -275,10 +275,10 @@ public class NPCMovement : MonoBehaviour
 						_transf.position = Vector3.MoveTowards(_transf.position, _target.transform.position, Time.deltaTime*2);
 					}
 					
-					bool rotFinished = !_target.SnapFinalTarget || (_transf.position - _target.transform.position).sqrMagnitude < 0.1f;
+					bool snapFinished = !_target.SnapFinalTarget || (_transf.position - _target.transform.position).sqrMagnitude < 0.1f;
 					_transf.rotation = Quaternion.RotateTowards(_transf.rotation, _target.transform.rotation, Time.deltaTime*TurnSpeed);
 					
-					if(Quaternion.Angle(_transf.rotation, _target.transform.rotation) < 2 && rotFinished)
+					if(Quaternion.Angle(_transf.rotation, _target.transform.rotation) < 2 && snapFinished)
 					{				
 						_target.Finish(this);
 						_target = null;						
