@@ -150,17 +150,17 @@ public class BusTests {
 			Assert.Contains("You are too far!", Stop(p, bus, stop, speed: 3f));   // just into the area
 			Assert.Equal(0, gm.Stats.BusPassengers);
 			p.Do("click Doors", "axis Vertical 1");   // on, out of the area past the stop, and stopped: the stop stays the bus's
-			while (Vector3.Dot(bus.transform.position - area.position, bus.transform.forward) < 12f)
+			for (int i = 0; i < 100 && Vector3.Dot(bus.transform.position - area.position, bus.transform.forward) < 12f; i++)
 				p.Do("wait 0.1");
 			p.Do("axis Vertical -1");
 			while (bus.drivetrain.velo > 0.25f)
 				p.Do("wait 0.1");
 			Assert.Contains("You are too far!", p.Do("axis Vertical 0", "click Doors", "wait 1"));
 			p.Do("click Doors", "axis Vertical -1", "wait 0.5");   // backed up to it
-			while ((bus.transform.position - area.position).magnitude > 11f)
+			for (int i = 0; i < 100 && (bus.transform.position - area.position).magnitude > 11f; i++)
 				p.Do("wait 0.1");
 			p.Do("axis Vertical 1");
-			while (bus.drivetrain.velo < -1f)
+			for (int i = 0; i < 100 && bus.drivetrain.velo < -1f; i++)
 				p.Do("wait 0.1");
 			p.Do("axis Vertical 0", "wait 2");
 			Assert.Contains("passengers enter", p.Do("click Doors", "wait 1"));
